@@ -1,0 +1,11 @@
+using System.Data.SqlClient;
+
+namespace SelneNiaCore
+{
+    public enum CancelBatch
+    {
+        No,
+        UserCancelled,
+        ServerFailure
+    }
+}

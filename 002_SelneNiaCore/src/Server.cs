@@ -1,0 +1,12 @@
+namespace SelneNiaCore
+{
+    /// <summary>
+    /// Server record of the SelneNia repository.
+    /// </summary>
+    public class Server : SelneNiaCore.LinkedSDTIRecord
+    {
+        public Server()
+        {
+        }
+    }
+}
