@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using System.Text;
 using FENSAREX.License;
-using FENSAREX.TracerX;
+using BBS.TracerX;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.ServiceProcess;  
@@ -155,7 +155,7 @@ namespace SelneNiaCore
         {
             try
             {
-                using (CallEnder ender = logX.InfoCall())
+                using (Logger.CallEnder ender = logX.InfoCall())
                 {
                     using (SqlConnection cn = new SqlConnection(CoreGlobals.RepositoryConnectionString))
                     {
@@ -183,7 +183,7 @@ namespace SelneNiaCore
             }
             try
             {
-                using (CallEnder ender = logX.InfoCall())
+                using (Logger.CallEnder ender = logX.InfoCall())
                 {
                     using (SqlConnection cn = new SqlConnection(CoreGlobals.RepositoryConnectionString))
                     {
@@ -308,7 +308,7 @@ namespace SelneNiaCore
 
             try
             {
-                using (CallEnder ender = logX.InfoCall())
+                using (Logger.CallEnder ender = logX.InfoCall())
                 {
 
                     RegistryKey lmKey = Registry.LocalMachine;
@@ -476,7 +476,7 @@ namespace SelneNiaCore
             m_Licenses = new List<LicenseData>();
             try
             {
-                using (CallEnder ender = logX.InfoCall())
+                using (Logger.CallEnder ender = logX.InfoCall())
                 {
                     using (SqlConnection cn = new SqlConnection(CoreGlobals.RepositoryConnectionString))
                     {
@@ -582,7 +582,7 @@ namespace SelneNiaCore
         {
             try
             {
-                using (CallEnder ender = logX.InfoCall())
+                using (Logger.CallEnder ender = logX.InfoCall())
                 {
                     using (SqlConnection cn = new SqlConnection(CoreGlobals.RepositoryConnectionString))
                     {

@@ -140,7 +140,7 @@ namespace SelneNiaCore
                 // if any of the index key columns are MAX text types, or image, then online rebuilds are not supported on pre-2012 versions of SQL. In SQL 2012, these column types are allowed as nonkey columns using the ALTER INDEX and CREATE INDEX statements. For more information, see ALTER INDEX (Transact-SQL) and CREATE INDEX (Transact-SQL).
 
                 // get column types
-                SqlConnection connection = SQLHelpers.GetConnection(ServerName);
+                SqlConnection connection = SQLHelpers.GetConnection(ServerName, DatabaseName);
 
                 string sql;
 

@@ -116,7 +116,7 @@ namespace SelneNiaCore.Chronos
         /// </summary>
         private void UpdateStatisticsCheck()
         {
-            if (_policyOwner.UpdateStatistics == UpdateStatistics.No )
+            if (_policyOwner.UpdateStatistics == UpdateStatistics.Never )
                 return;
 
             // If this is a defrag job
@@ -468,7 +468,7 @@ namespace SelneNiaCore.Chronos
             List<Index> idxList2 = new List<Index>();   // IndexorPartition List that must be filtered based on partition settings.
 
             
-            if (intentionToRebuild && p.PartitionResponse != PartitionResponse.Ignore)
+            if (intentionToRebuild && p.PartitionResponse != PartitionResponse.Skip)
             {
                 foreach (Index idx in idxList1)
                 {

@@ -206,7 +206,7 @@ namespace SelneNiaCore.Service
             int newLicenseState = 0;
 
             //--Set the Product ID and Product Release Version in the License Manager
-            BBSProductLicense pl = new BBSProductLicense(2200, "1.1");
+            FENSAREXProductLicense pl = new FENSAREXProductLicense(2200, "1.1");
             try
             {
                 if (!pl.IsProductLicensed())
@@ -215,7 +215,7 @@ namespace SelneNiaCore.Service
                     if (pl.Licenses.Count == 0 && !(pl.HasTrialLicneseBeenUsed()))
                     {
                         string trialLicense = pl.GenerateTrialLicense();
-                        BBSProductLicense.LicenseState state;
+                        FENSAREXProductLicense.LicenseState state;
 
                         if (pl.IsLicenseStringValid(trialLicense, out state))
                         {
@@ -251,7 +251,7 @@ namespace SelneNiaCore.Service
                     }
                 }
 
-                foreach (BBSProductLicense.LicenseData data in pl.Licenses)
+                foreach (FENSAREXProductLicense.LicenseData data in pl.Licenses)
                 {
                     if (data.isAboutToExpire)
                     {
