@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Drawing;
 
 using SelneNiaCore;
-using SelneNiaCore.Sql;
+using static SelneNiaCore.Sql;
 
 namespace SelneNia
 {

@@ -74,7 +74,8 @@ namespace SelneNia.Core {
             MinimumPageCount,
             MinimumKBSize,
             CautionFragmentationThreshold,
-            CriticalFragmentationThreshold
+            CriticalFragmentationThreshold,
+            None
         }
 
         static Cfg() {
@@ -186,19 +187,19 @@ namespace SelneNia.Core {
         /// </summary>
         public static bool IsFiltered(FragLevel level) {
             switch (level) {
-                case FragLevel.CriticalFrag: return GetB(Key.FiltCriticalFilterEnabled);
-                case FragLevel.CautionFrag: return GetB(Key.FiltCautionFilterEnabled);
-                case FragLevel.AcceptableFrag: return GetB(Key.FiltAcceptableFilterEnabled);
-                case FragLevel.AdvancedFrag: return GetB(Key.FiltAdvancedFilterEnabled);
-                case FragLevel.UnknownFrag: return GetB(Key.FiltUnknownFilterEnabled);
+                case FragLevel.Critical: return GetB(Key.FiltCriticalFilterEnabled);
+                case FragLevel.Caution: return GetB(Key.FiltCautionFilterEnabled);
+                case FragLevel.Acceptable: return GetB(Key.FiltAcceptableFilterEnabled);
+                case FragLevel.Excluded: return GetB(Key.FiltAdvancedFilterEnabled);
+                case FragLevel.Unknown: return GetB(Key.FiltUnknownFilterEnabled);
                 default: return false;
             }
         }
 
         public static bool IsFilterActive() {
-            return IsFiltered(FragLevel.AcceptableFrag) || IsFiltered(FragLevel.CautionFrag) ||
-                IsFiltered(FragLevel.CriticalFrag) || IsFiltered(FragLevel.AdvancedFrag) ||
-                IsFiltered(FragLevel.UnknownFrag);
+            return IsFiltered(FragLevel.Acceptable) || IsFiltered(FragLevel.Caution) ||
+                IsFiltered(FragLevel.Critical) || IsFiltered(FragLevel.Excluded) ||
+                IsFiltered(FragLevel.Unknown);
         }
 
         public static void ClearFilters () {

@@ -111,19 +111,19 @@ namespace SelneNia.Core {
                 // count. For example, counts of 3 excluded, 0 unknown, 10 acceptable, 2 caution
                 // and 5 critical, with the caution filter on, give slices 3, 0, 10, 0, 5, and
                 // caution still has ShowValue true.
-                eAdv.YValue = Cfg.IsFiltered(FragLevel.AdvancedFrag) ? 0 : rollupData.CountFiltered;
+                eAdv.YValue = Cfg.IsFiltered(FragLevel.Excluded) ? 0 : rollupData.CountFiltered;
                 eAdv.ShowValue = 0 < rollupData.CountFiltered;
 
-                eUnk.YValue = Cfg.IsFiltered(FragLevel.UnknownFrag) ? 0 : rollupData.CountUnknown;
+                eUnk.YValue = Cfg.IsFiltered(FragLevel.Unknown) ? 0 : rollupData.CountUnknown;
                 eUnk.ShowValue = 0 < rollupData.CountUnknown;
 
-                eAcc.YValue = Cfg.IsFiltered(FragLevel.AcceptableFrag) ? 0 : rollupData.CountAcceptable;
+                eAcc.YValue = Cfg.IsFiltered(FragLevel.Acceptable) ? 0 : rollupData.CountAcceptable;
                 eAcc.ShowValue = 0 < rollupData.CountAcceptable;
 
-                eCau.YValue = Cfg.IsFiltered(FragLevel.CautionFrag) ? 0 : rollupData.CountCaution;
+                eCau.YValue = Cfg.IsFiltered(FragLevel.Caution) ? 0 : rollupData.CountCaution;
                 eCau.ShowValue = 0 < rollupData.CountCaution;
 
-                eCrit.YValue = Cfg.IsFiltered(FragLevel.CriticalFrag) ? 0 : rollupData.CountCritical;
+                eCrit.YValue = Cfg.IsFiltered(FragLevel.Critical) ? 0 : rollupData.CountCritical;
                 eCrit.ShowValue = 0 < rollupData.CountCritical;
             }
             else {

@@ -14,7 +14,6 @@ using System.Linq;
 using SelneNiaCore;
 using SelneNiaCore.DAL;
 using SelneNiaCore.Misc;
-using SelneNiaCore.Sql;
 
 namespace SelneNia.Core
 {
@@ -50,6 +49,9 @@ namespace SelneNia.Core
     private RollupManager()
     {
       _rollupInfo = new Dictionary<int, RollupData>();
+      // Objects no enabled policy covers are rated against the console's configured thresholds.
+      _defaultCautionThreshold = Cfg.GetI(Cfg.Key.CautionFragmentationThreshold);
+      _defaultCriticalThreshold = Cfg.GetI(Cfg.Key.CriticalFragmentationThreshold);
     }
 
     public static RollupManager Instance { get { return _instance; } }
@@ -216,7 +218,7 @@ namespace SelneNia.Core
                   // IgnoreTests and counts as filtered instead of being rated.
                   if (p.AvgFragPercent != -1 && _filterByPageCount && p.CountPages < _filterMinPageCount)
                   {
-                    partState = FragLevel.IgnoreTests;
+                    partState = FragLevel.Excluded;
                     partitionRD.CountFiltered = 1;
                   }
                   else
@@ -242,7 +244,7 @@ namespace SelneNia.Core
                     case FragLevel.Unknown:
                       indexRD.CountUnknown += 1;
                       break;
-                    case FragLevel.IgnoreTests:
+                    case FragLevel.Excluded:
                       indexRD.CountFiltered += 1;
                       break;
                   }
@@ -268,7 +270,7 @@ namespace SelneNia.Core
                 // added alongside it.
                 if (i.AvgFragPercent != -1 && _filterByPageCount && i.CountPages < _filterMinPageCount)
                 {
-                  partState = FragLevel.IgnoreTests;
+                  partState = FragLevel.Excluded;
                   indexRD.CountFiltered += 1;
                 }
               }

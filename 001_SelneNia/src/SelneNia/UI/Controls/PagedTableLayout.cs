@@ -29,7 +29,6 @@ using SelneNiaCore;
 using SelneNiaCore.DAL;
 using SelneNiaCore.Queries;
 using SelneNiaCore.Queries.UserCreated;
-using SelneNiaCore.Sql;
 using BBS.TracerX;
 
 #endregion
@@ -305,6 +304,10 @@ namespace SelneNia.UI.Controls
             if (_data == null) return;
 
             ApplySortOrder();
+
+            // The grid is sized on the first resize that finds data; a first bind before that
+            // sizes it here.
+            if (_countX == 0 || _countY == 0) RebuildPageSize();
 
             CleanDrawStart();
 

@@ -386,8 +386,8 @@ namespace SelneNia.UI.Controls
 		}
 
 		/// <summary>
-		/// The sampled analysis is enabled only for the Yukon, Katmai and Denali versions. Online
-		/// rebuild also requires the Enterprise or Developer edition. Disabled items are still
+		/// The sampled analysis is enabled only for the SQL 2005, 2008 and 2012 (and later) versions. Online
+		/// rebuild also requires the Enterprise edition (which Developer editions report). Disabled items are still
 		/// added, so the menu layout stays the same for every server.
 		/// </summary>
 		private void SetServerContextMenu()
@@ -397,7 +397,7 @@ namespace SelneNia.UI.Controls
 			CreateContextMenuButton(string.Format(actionAnl, "server"), "Anl", string.Format(helpAnl, "server"), false, null, 0, ctxServer, true);
 			CreateContextMenuButton("Fast", "Anl", string.Format(helpAnl + " (Fast)", "server"), false, Analyze, 1, ctxServer, true);
 			
-				if (_serverVersion == ServerVersionType.Yukon || _serverVersion == ServerVersionType.Katmai || _serverVersion == ServerVersionType.Denali)
+				if (_serverVersion == ServerVersionType.SQL2005 || _serverVersion == ServerVersionType.SQL2008 || _serverVersion == ServerVersionType.SQL2012)
 				{
 					CreateContextMenuButton("Thorough - Sampled (2005 and later)", "Anl", string.Format(helpAnl, "server"), false, Analyze, 1, ctxServer, true);
 				}
@@ -412,8 +412,8 @@ namespace SelneNia.UI.Controls
 			CreateContextMenuButton("Reorganize", "Def", string.Format(helpDef, "server"), false, Defragment, 1, ctxServer, true);
 			CreateContextMenuButton("Rebuild", "Def", string.Format(helpDef, "server"), false, Defragment, 1, ctxServer, true);
 
-			if ((_serverVersion == ServerVersionType.Yukon || _serverVersion == ServerVersionType.Katmai || _serverVersion == ServerVersionType.Denali)
-				&& ((_serverEdition == EngineEdition.Enterprise) || (_serverEdition == EngineEdition.Developer)))
+			if ((_serverVersion == ServerVersionType.SQL2005 || _serverVersion == ServerVersionType.SQL2008 || _serverVersion == ServerVersionType.SQL2012)
+				&& ((_serverEdition == EngineEdition.Enterprise)))
 			{
 				CreateContextMenuButton("Rebuild (Online)", "Def", string.Format(helpDef, "server"), false, Defragment, 1, ctxServer, true);
 			}
@@ -443,7 +443,7 @@ namespace SelneNia.UI.Controls
 			CreateContextMenuButton(string.Format(actionAnl, "database"), "AnlDB", string.Format(helpAnl, "database"), false, null, 0, ctxDatabase, true);
 			CreateContextMenuButton("Fast", "AnlDB", string.Format(helpAnl, "database"), false, Analyze, 1, ctxDatabase, true);
 			
-				if (_serverVersion == ServerVersionType.Yukon || _serverVersion == ServerVersionType.Katmai || _serverVersion == ServerVersionType.Denali)
+				if (_serverVersion == ServerVersionType.SQL2005 || _serverVersion == ServerVersionType.SQL2008 || _serverVersion == ServerVersionType.SQL2012)
 				{
 					CreateContextMenuButton("Thorough - Sampled (2005 and later)", "AnlDB", string.Format(helpAnl, "database"), false, Analyze, 1, ctxDatabase, true);
 				}
@@ -458,8 +458,8 @@ namespace SelneNia.UI.Controls
 			CreateContextMenuButton("Reorganize", "DefDB", string.Format(helpDef, "database"), false, Defragment, 1, ctxDatabase, true);
 			CreateContextMenuButton("Rebuild", "DefDB", string.Format(helpDef, "database"), false, Defragment, 1, ctxDatabase, true);
 
-			if ((_serverVersion == ServerVersionType.Yukon || _serverVersion == ServerVersionType.Katmai || _serverVersion == ServerVersionType.Denali)
-				&& ((_serverEdition == EngineEdition.Enterprise) || (_serverEdition == EngineEdition.Developer)))
+			if ((_serverVersion == ServerVersionType.SQL2005 || _serverVersion == ServerVersionType.SQL2008 || _serverVersion == ServerVersionType.SQL2012)
+				&& ((_serverEdition == EngineEdition.Enterprise)))
 			{
 				CreateContextMenuButton("Rebuild (Online)", "DefDB", string.Format(helpDef, "database"), false, Defragment, 1, ctxDatabase, true);
 			}
@@ -482,7 +482,7 @@ namespace SelneNia.UI.Controls
 			CreateContextMenuButton(string.Format(actionAnl, "table"), "AnlTbl", string.Format(helpAnl, "table"), false, null, 0, ctxTable, true);
 			CreateContextMenuButton("Fast", "AnlTbl", string.Format(helpAnl + " (Fast)", "table"), false, Analyze, 1, ctxTable, true);
 			
-				if (_serverVersion == ServerVersionType.Yukon || _serverVersion == ServerVersionType.Katmai || _serverVersion == ServerVersionType.Denali)
+				if (_serverVersion == ServerVersionType.SQL2005 || _serverVersion == ServerVersionType.SQL2008 || _serverVersion == ServerVersionType.SQL2012)
 				{
 					CreateContextMenuButton("Thorough - Sampled (2005 and later)", "AnlTbl", string.Format(helpAnl, "table"), false, Analyze, 1, ctxTable, true);
 				}
@@ -497,8 +497,8 @@ namespace SelneNia.UI.Controls
 			CreateContextMenuButton("Reorganize", "DefTbl", string.Format(helpDef + " (Reorganize)", "table"), false, Defragment, 1, ctxTable, true);
 			CreateContextMenuButton("Rebuild", "DefTbl", string.Format(helpDef, "table"), false, Defragment, 1, ctxTable, true);
 
-			if ((_serverVersion == ServerVersionType.Yukon || _serverVersion == ServerVersionType.Katmai || _serverVersion == ServerVersionType.Denali)
-				&& ((_serverEdition == EngineEdition.Enterprise) || (_serverEdition == EngineEdition.Developer)))
+			if ((_serverVersion == ServerVersionType.SQL2005 || _serverVersion == ServerVersionType.SQL2008 || _serverVersion == ServerVersionType.SQL2012)
+				&& ((_serverEdition == EngineEdition.Enterprise)))
 			{
 				CreateContextMenuButton("Rebuild (Online)", "DefTbl", string.Format(helpDef, "table"), false, Defragment, 1, ctxTable, true);
 			}
@@ -521,7 +521,7 @@ namespace SelneNia.UI.Controls
 			CreateContextMenuButton(actionAnlIdx, "AnlIdx", helpAnlIdx, false, null, 0, ctxIndex, true);
 			CreateContextMenuButton("Fast", "AnlIdx", helpAnlIdx + " (Fast)", false, Analyze, 1, ctxIndex, true);
 			
-				if (_serverVersion == ServerVersionType.Yukon || _serverVersion == ServerVersionType.Katmai || _serverVersion == ServerVersionType.Denali)
+				if (_serverVersion == ServerVersionType.SQL2005 || _serverVersion == ServerVersionType.SQL2008 || _serverVersion == ServerVersionType.SQL2012)
 				{
 					CreateContextMenuButton("Thorough - Sampled (2005 and later)", "AnlIdx", helpAnlIdx, false, Analyze, 1, ctxIndex, true);
 				}
@@ -535,8 +535,8 @@ namespace SelneNia.UI.Controls
 			CreateContextMenuButton(actionDefIdx, "DefIdx", helpDefIdx, false, null, 0, ctxIndex, true);
 			CreateContextMenuButton("Reorganize", "DefIdx", helpDefIdx + " (Reorganize)", false, Defragment, 1, ctxIndex, true);
 			CreateContextMenuButton("Rebuild", "DefIdx", helpDefIdx, false, Defragment, 1, ctxIndex, true);
-			if ((_serverVersion == ServerVersionType.Yukon || _serverVersion == ServerVersionType.Katmai || _serverVersion == ServerVersionType.Denali)
-				&& ((_serverEdition == EngineEdition.Enterprise) || (_serverEdition == EngineEdition.Developer)))
+			if ((_serverVersion == ServerVersionType.SQL2005 || _serverVersion == ServerVersionType.SQL2008 || _serverVersion == ServerVersionType.SQL2012)
+				&& ((_serverEdition == EngineEdition.Enterprise)))
 			{
 				CreateContextMenuButton("Rebuild (Online)", "DefIdx", helpDefIdx, false, Defragment, 1, ctxIndex, true);
 			}
@@ -563,7 +563,7 @@ namespace SelneNia.UI.Controls
 			CreateContextMenuButton(actionAnlPartition, "AnlIdx", helpAnlPartition, false, null, 0, ctxPartition, true);
 			CreateContextMenuButton("Fast", "AnlIdx", helpAnlPartition + " (Fast)", false, Analyze, 1, ctxPartition, true);
 			
-				if (_serverVersion == ServerVersionType.Yukon || _serverVersion == ServerVersionType.Katmai || _serverVersion == ServerVersionType.Denali)
+				if (_serverVersion == ServerVersionType.SQL2005 || _serverVersion == ServerVersionType.SQL2008 || _serverVersion == ServerVersionType.SQL2012)
 				{
 					CreateContextMenuButton("Thorough - Sampled (2005 and later)", "AnlIdx", helpAnlPartition, false, Analyze, 1, ctxPartition, true);
 				}
@@ -616,7 +616,7 @@ namespace SelneNia.UI.Controls
 
 		/// <summary>
 		/// Picks the context menu from the focused node's level. The root has no record, so its
-		/// edition becomes NotAvailable and its version Sphinx; neither passes the version checks.
+		/// edition and version become Unknown; neither passes the version checks.
 		/// The root test comes first, because the type tests below read the record the root lacks.
 		/// </summary>
 		private void SetAwareContextMenu()
@@ -625,8 +625,8 @@ namespace SelneNia.UI.Controls
 
 			if (node == null) return;
 
-			_serverEdition = node.SDTIObject == null ? EngineEdition.NotAvailable : node.SDTIObject.EngineEdition;
-			_serverVersion = node.SDTIObject == null ? ServerVersionType.Sphinx : node.SDTIObject.ServerVersion;
+			_serverEdition = node.SDTIObject == null ? EngineEdition.Unknown : node.SDTIObject.EngineEdition;
+			_serverVersion = node.SDTIObject == null ? ServerVersionType.Unknown : node.SDTIObject.ServerVersion;
 
 			if (node.IsRootNode)
 			{
@@ -945,19 +945,19 @@ namespace SelneNia.UI.Controls
 		/// </summary>
 		private void Analyze(object sender, EventArgs e)
 		{
-			ActionType at = ActionType.DMV;
+			ActionType at = ActionType.AnalyzeFast;
 
 			if (((ButtonItem)sender).Text.CompareTo("Fast") == 0)
 			{
-				at = ActionType.DMV;
+				at = ActionType.AnalyzeFast;
 			}
 			else if (((ButtonItem)sender).Text.CompareTo("Thorough - Detailed") == 0)
 			{
-				at = ActionType.DB_CC;
+				at = ActionType.AnalyzeThorough;
 			}
 			else if (((ButtonItem)sender).Text.CompareTo("Thorough - Sampled (2005 and later)") == 0)
 			{
-				at = ActionType.DB_SV;
+				at = ActionType.AnalyzeThoroughSampled;
 			}
 
 			// A focused node is assumed here, because the menu is only built for a focused node.
@@ -1010,7 +1010,7 @@ namespace SelneNia.UI.Controls
 			}
 			else if (((ButtonItem)sender).Text.CompareTo("Rebuild (Online)") == 0)
 			{
-				at = ActionType.RebuildWithOnline;
+				at = ActionType.RebuildOnline;
 			}
 
 

@@ -28,12 +28,199 @@ using SelneNiaCore.DAL;
 using SelneNia.UI.States;
 using SelneNia.UI.Screens.BaseForms;
 using SelneNia.UI.Screens.MDIChildren;
+using SelneNia.UI.Controls;
 using ExtensionMethods;
 
 namespace SelneNia.UI.Screens
 {
 	public partial class Shell : SelneNiaOffice2007RibbonForm
 	{
+		private readonly Logger logX = Logger.GetLogger("SelneNia.UI.Screens.Shell");
+		private readonly Dictionary<Type, SelneNiaOffice2007MdiForm> children = new Dictionary<Type, SelneNiaOffice2007MdiForm>();
+		private string _selectedTypeFilter = "";
+		private bool toolsBuilt;
+		private StartManagementService startServiceBalloon;
+
+		public Shell()
+		{
+			InitializeComponent();
+		}
+
+		private void Shell_Load(object sender, EventArgs e)
+		{
+			Text = "SelneNia - " + CoreGlobals.RepositoryInstance;
+			LoadResultFilterList();
+			LoadActionFilterList();
+			comboAlertHistoryType.SelectedIndex = 0;
+			CheckServiceStatus();
+		}
+
+		private void Shell_Shown(object sender, EventArgs e)
+		{
+			ShowScreen(tabFragExplorer);
+		}
+
+		private void Shell_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			Core.Evt.ApplicationExiting = true;
+			Core.Evt.BackThreadQuit_Notify();
+		}
+
+		private void tab_Click(object sender, EventArgs e)
+		{
+			ShowScreen((RibbonTabItem)sender);
+		}
+
+		/// <summary>
+		/// Opens the tab's screen the first time (InitializeForRepository) and refreshes it on later visits.
+		/// </summary>
+		private void ShowScreen(RibbonTabItem tab)
+		{
+			Type type = (Type)tab.Tag;
+			SelneNiaOffice2007MdiForm child;
+			ribbon.SelectedRibbonTabItem = tab;
+			if (children.TryGetValue(type, out child) && !child.IsDisposed)
+			{
+				child.Activate();
+				child.RefreshView();
+			}
+			else
+			{
+				// A screen that fails to open (for example on a repository error) is reported; the window stays.
+				try
+				{
+					using (new WaitCursorScope())
+					{
+						child = (SelneNiaOffice2007MdiForm)Activator.CreateInstance(type);
+						children[type] = child;
+						child.MdiParent = this;
+						child.WindowState = FormWindowState.Maximized;
+						// Shown first, so the screen has its size when it lays out its data.
+						child.Show();
+						child.InitializeForRepository();
+					}
+				}
+				catch (Exception ex)
+				{
+					Exception inner = ex.InnerException ?? ex;
+					logX.Error(string.Format("Opening {0} failed: {1}\n{2}", type.Name, inner.Message, inner.StackTrace));
+					MessageBox.Show(this, string.Format("The {0} screen could not be opened: {1}", tab.Text, inner.Message), "SelneNia", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					if (child != null) child.Dispose();
+					children.Remove(type);
+					return;
+				}
+			}
+			if (child is MDIRecentActivity)
+				LoadTypeFilterList();
+		}
+
+		/// <summary>True when the fragmentation explorer is the screen in front.</summary>
+		public bool IsFragExplorerActiveView()
+		{
+			return ActiveMdiChild is MDIFragmentationExplorer;
+		}
+
+		private void ShowTabHelp()
+		{
+			RibbonTabItem tab = ribbon.SelectedRibbonTabItem;
+			if (tab == tabPolicies)
+				HelpTopics.ShowHelpTopic("Create a Policy.htm");
+			else if (tab == tabAlertHistory)
+				HelpTopics.ShowHelpTopic("Configure Email Settings.htm");
+			else if (tab == tabFragExplorer)
+				HelpTopics.ShowHelpTopic("Analyze Fragmentation.htm");
+			else
+				HelpTopics.ShowHelpTopic("Optimize Performance.htm");
+		}
+
+		/// <summary>Fills the help drop-down with the help topics and the repository connection.</summary>
+		private void BuildToolsMenu()
+		{
+			helpDropDown.SubItems.Clear();
+			helpDropDown.SubItems.AddRange(new BaseItem[] { buttonHelpAnalyze, buttonHelpOptimize, buttonHelpSchedule, buttonHelpNotify });
+			ButtonItem connectHelp = new ButtonItem("buttonHelpConnect", "Connect to Repository");
+			connectHelp.BeginGroup = true;
+			connectHelp.Click += delegate { HelpTopics.ShowHelpTopic("Connect to Repository.htm"); };
+			helpDropDown.SubItems.Add(connectHelp);
+		}
+
+		/// <summary>
+		/// Shows the management service's state on its button; where it cannot be read (no service control manager,
+		/// as under Mono, or no repository) the state is Unknown and the reason is logged.
+		/// </summary>
+		private void CheckServiceStatus()
+		{
+			string status;
+			try
+			{
+				status = Core.Remoting.Status().ToString();
+			}
+			catch (Exception ex)
+			{
+				status = "Unknown";
+				logX.Warn(string.Format("Service status unavailable: {0}: {1}", ex.GetType().Name, ex.Message));
+			}
+			btnServiceStatus.Text = "Service: " + status;
+		}
+
+		private void btnConnect_Click(object sender, EventArgs e)
+		{
+			using (Connect dlg = new Connect())
+			{
+				if (dlg.ShowDialog(this) != DialogResult.OK)
+					return;
+			}
+			Text = "SelneNia - " + CoreGlobals.RepositoryInstance;
+			foreach (SelneNiaOffice2007MdiForm child in children.Values)
+				if (!child.IsDisposed) child.InitializeForRepository();
+			if (ActiveMdiChild is MDIRecentActivity)
+				LoadTypeFilterList();
+			CheckServiceStatus();
+		}
+
+		private void cbResult_Click(object sender, EventArgs e)
+		{
+			// The screen maps the list index (0 All, 1 Success, 2 Failure) to its filter.
+			if (ActiveMdiChild is MDIRecentActivity)
+				((MDIRecentActivity)ActiveMdiChild).ResultFilterChanged(cbResult.ComboBoxEx.SelectedIndex);
+		}
+
+		private void cbAction_Click(object sender, EventArgs e)
+		{
+			if (ActiveMdiChild is MDIRecentActivity)
+				((MDIRecentActivity)ActiveMdiChild).ActionFilterChanged(cbAction.ComboBoxEx.SelectedIndex);
+		}
+
+		private void ExportActive(ExportFormat format)
+		{
+			IExport target = ActiveMdiChild as IExport;
+			if (target != null) target.Export(format);
+		}
+
+		private void MailActive(ExportFormat format)
+		{
+			IMail target = ActiveMdiChild as IMail;
+			if (target != null) target.Send(format);
+		}
+
+		private void PrintActive()
+		{
+			IPrint target = ActiveMdiChild as IPrint;
+			if (target != null) target.Print();
+		}
+
+		private void btnClearAll_Click(object sender, EventArgs e)
+		{
+			IClearAll target = ActiveMdiChild as IClearAll;
+			if (target != null) target.ClearAll();
+		}
+
+		private void btnClearSome_Click(object sender, EventArgs e)
+		{
+			IClearSome target = ActiveMdiChild as IClearSome;
+			if (target != null) target.ClearSome();
+		}
+
 		private void cbType_Click(object sender, EventArgs e)
 		{
 			// Remembers the chosen text so LoadTypeFilterList can select the same entry again
@@ -422,7 +609,7 @@ namespace SelneNia.UI.Screens
 		private void buttonEmilConfiguration_Click(object sender, EventArgs e)
 		{
 			EmailConfiguration emailConfiguration = new EmailConfiguration();
-			emailConfiguration.ShowDialog();
+			emailConfiguration.ShowDialog(this);
 		}
 
 		private void Shell_Activated(object sender, EventArgs e)

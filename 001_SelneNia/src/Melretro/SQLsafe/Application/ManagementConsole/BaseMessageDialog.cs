@@ -10,7 +10,8 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Melretro.SQLsafe.Application.ManagementCommands;
+using System.Net;
+using System.Text.RegularExpressions;
 
 namespace Melretro.SQLsafe.Application.ManagementConsole
 {
@@ -38,6 +39,7 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
         private Button button3;
         private Button button2;
         private Label label1;
+        private Label messageLabel;
 
         /// <summary>
         /// Gets or set the buttons to display.
@@ -78,6 +80,20 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
             {
                 type = value;
                 UpdateMessageBox();
+            }
+        }
+
+        /// <summary>
+        /// Shows an HTML message as text: line breaks and block ends start new lines, other tags are dropped.
+        /// </summary>
+        public string HtmlMessage
+        {
+            set
+            {
+                string text = Regex.Replace(value ?? string.Empty, @"\s*\n\s*", " ");
+                text = Regex.Replace(text, @"<(br|/div|/p)[^>]*>", "\n", RegexOptions.IgnoreCase);
+                text = Regex.Replace(text, @"<title>.*?</title>|<[^>]*>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                messageLabel.Text = WebUtility.HtmlDecode(text).Trim();
             }
         }
 
@@ -316,6 +332,7 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
             this.button2 = new Button();
             this.iconBox = new PictureBox();
             this.dividerPanel = new Panel();
+            this.messageLabel = new Label();
             this.panel1.SuspendLayout();
             ((ISupportInitialize)(this.iconBox)).BeginInit();
             this.SuspendLayout();
@@ -393,6 +410,14 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
             this.dividerPanel.Size = new Size(1, 258);
             this.dividerPanel.TabIndex = 3;
             // 
+            // messageLabel
+            // 
+            this.messageLabel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            this.messageLabel.Location = new Point(78, 10);
+            this.messageLabel.Name = "messageLabel";
+            this.messageLabel.Size = new Size(312, 240);
+            this.messageLabel.TabIndex = 4;
+            // 
             // BaseMessageDialog
             // 
             this.AutoScaleDimensions = new SizeF(6F, 13F);
@@ -400,6 +425,7 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
             this.BackColor = SystemColors.Window;
             this.BackgroundImageLayout = ImageLayout.None;
             this.ClientSize = new Size(400, 300);
+            this.Controls.Add(this.messageLabel);
             this.Controls.Add(this.dividerPanel);
             this.Controls.Add(this.iconBox);
             this.Controls.Add(this.panel1);

@@ -8,7 +8,7 @@
 using System;
 using System.Drawing;
 using System.IO;
-using Melretro.SQLsafe.Application.ManagementCommands;
+using Indispensable;
 
 namespace Melretro.SQLsafe.Application.ManagementConsole
 {
@@ -171,8 +171,8 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
         public ExceptionHtmlMessageFormatter(string caption, Exception e)
         {
             // Null caption or exception is checked for here, before anything is stored.
-            ArgumentHelper.AssertNotNull(caption, "caption");
-            ArgumentHelper.AssertNotNull(e, "e");
+            ArgumentAid.AssertNotNull(caption, "caption");
+            ArgumentAid.AssertNotNull(e, "e");
 
             this.caption = caption;
             this.e = e;

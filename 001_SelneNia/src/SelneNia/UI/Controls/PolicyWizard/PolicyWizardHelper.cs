@@ -61,13 +61,13 @@ namespace SelneNia.UI.Controls.PolicyWizard
 				// with "; Server scope:".
 				switch (policy.IndexType)
 				{
-					case SelneNiaCore.DAL.IndexType.AllIndexes:
+					case SelneNiaCore.DAL.IndexType.All:
 						scope = "All indexes";
 						break;
-					case SelneNiaCore.DAL.IndexType.ClusteredIndexes:
+					case SelneNiaCore.DAL.IndexType.Clustered:
 						scope = "Clustered indexes";
 						break;
-					case SelneNiaCore.DAL.IndexType.NonClusteredIndexes:
+					case SelneNiaCore.DAL.IndexType.Nonclustered:
 						scope = "Nonclustered indexes";
 						break;
 				}
@@ -171,7 +171,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
 				}
 
 				string optMethod = "";
-				// TopNumberOfIndex shows OptimizeTopX as a count and TopPercentOfIndex shows
+				// TopX shows OptimizeTopX as a count and TopPercent shows
 				// OptimizeTopPercent with a percent sign; whichever field does not match the scope
 				// is ignored.
 				switch (policy.OptimizeScope)
@@ -179,10 +179,10 @@ namespace SelneNia.UI.Controls.PolicyWizard
 					case SelneNiaCore.DAL.OptimizeScope.All:
 						optMethod = "All qualified indexes";
 						break;
-					case SelneNiaCore.DAL.OptimizeScope.TopNumberOfIndex:
+					case SelneNiaCore.DAL.OptimizeScope.TopX:
 						optMethod = string.Format("Top {0} of the qualified indexes", policy.OptimizeTopX);
 						break;
-					case SelneNiaCore.DAL.OptimizeScope.TopPercentOfIndex:
+					case SelneNiaCore.DAL.OptimizeScope.TopPercent:
 						optMethod = string.Format("Top {0}% of the qualified indexes", policy.OptimizeTopPercent);
 						break;
 
@@ -191,13 +191,13 @@ namespace SelneNia.UI.Controls.PolicyWizard
 				string indexPriority = "";
 				switch (policy.IndexPriorityType)
 				{
-					case SelneNiaCore.DAL.IndexPriorityType.FragDesc:
+					case SelneNiaCore.DAL.IndexPriorityType.FragmentedDescendingOrder:
 						indexPriority = "Order by Fragmented (Descending)";
 						break;
-					case SelneNiaCore.DAL.IndexPriorityType.ScanDenAsc:
+					case SelneNiaCore.DAL.IndexPriorityType.ScanDensityAscendingOrder:
 						indexPriority = "Order by Scan Density (Ascending)";
 						break;
-					case SelneNiaCore.DAL.IndexPriorityType.PageCountDesc:
+					case SelneNiaCore.DAL.IndexPriorityType.PageCountDescendingOrder:
 						indexPriority = "Order by Page Count (Descending)";
 						break;
 				}
@@ -213,7 +213,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
 				string taskType = "";
 				switch (policy.ResponseType)
 				{
-					case SelneNiaCore.DAL.ResponseType.Reorganize:
+					case SelneNiaCore.DAL.ResponseType.Reorg:
 						taskType += "Reorganize";
 						break;
 					case SelneNiaCore.DAL.ResponseType.Rebuild:
@@ -257,7 +257,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
 				string updateStats = "Update statistics ";
 				switch (policy.UpdateStatistics)
 				{
-					case SelneNiaCore.DAL.UpdateStatistics.BeforeAnalysis:
+					case SelneNiaCore.DAL.UpdateStatistics.Always:
 						updateStats += "before analysis";
 						break;
 					case SelneNiaCore.DAL.UpdateStatistics.BeforeOptimization:
@@ -301,7 +301,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
 						// shows the full local date and time.
 						schedType = string.Format("Daily at {0} on{1}", policy.StartTime.ToLocalTime().ToShortTimeString(), days);
 						break;
-					case SelneNiaCore.DAL.ScheduleType.Once:
+					case SelneNiaCore.DAL.ScheduleType.RunOnce:
 						schedType = string.Format("Run once on {0}", policy.StartTime.ToLocalTime());
 						break;
 				}
@@ -418,9 +418,9 @@ namespace SelneNia.UI.Controls.PolicyWizard
 					ws.AddPropertyAndValue("Send emails for:", sb.Length > 0 ? sb.ToString() : "None");
 
 					sb.Remove(0, sb.Length);
-					// Recipients come from the policy's list for AlertId.SelneNia, not from the
+					// Recipients come from the policy's list, not from the
 					// individual alert records.
-					foreach (string s in policy.AlertRecipientList(AlertId.SelneNia))
+					foreach (string s in policy.AlertRecipientList(AlertId.None))
 					{
 						if (sb.Length > 0) sb.Append("<BR>");
 						sb.Append(s);
@@ -512,13 +512,13 @@ namespace SelneNia.UI.Controls.PolicyWizard
 				string scope = "";
 				switch (policy.IndexType)
 				{
-					case SelneNiaCore.DAL.IndexType.AllIndexes:
+					case SelneNiaCore.DAL.IndexType.All:
 						scope = "all indexes";
 						break;
-					case SelneNiaCore.DAL.IndexType.ClusteredIndexes:
+					case SelneNiaCore.DAL.IndexType.Clustered:
 						scope = "clustered indexes only";
 						break;
-					case SelneNiaCore.DAL.IndexType.NonClusteredIndexes:
+					case SelneNiaCore.DAL.IndexType.Nonclustered:
 						scope = "non-clustered indexes only";
 						break;
 				}
@@ -607,10 +607,10 @@ namespace SelneNia.UI.Controls.PolicyWizard
 					case SelneNiaCore.DAL.OptimizeScope.All:
 						optMethod = "All qualified indexes";
 						break;
-					case SelneNiaCore.DAL.OptimizeScope.TopNumberOfIndex:
+					case SelneNiaCore.DAL.OptimizeScope.TopX:
 						optMethod = string.Format("Top {0} of the qualified indexes", policy.OptimizeTopX);
 						break;
-					case SelneNiaCore.DAL.OptimizeScope.TopPercentOfIndex:
+					case SelneNiaCore.DAL.OptimizeScope.TopPercent:
 						optMethod = string.Format("Top {0}% of the qualified indexes", policy.OptimizeTopPercent);
 						break;
 
@@ -619,13 +619,13 @@ namespace SelneNia.UI.Controls.PolicyWizard
 				string indexPriorityRule = "";
 				switch (policy.IndexPriorityType)
 				{
-					case SelneNiaCore.DAL.IndexPriorityType.FragDesc:
+					case SelneNiaCore.DAL.IndexPriorityType.FragmentedDescendingOrder:
 						indexPriorityRule = "Order by Fragmented (Descending)";
 						break;
-					case SelneNiaCore.DAL.IndexPriorityType.ScanDenAsc:
+					case SelneNiaCore.DAL.IndexPriorityType.ScanDensityAscendingOrder:
 						indexPriorityRule = "Order by Scan Density (Ascending)";
 						break;
-					case SelneNiaCore.DAL.IndexPriorityType.PageCountDesc:
+					case SelneNiaCore.DAL.IndexPriorityType.PageCountDescendingOrder:
 						indexPriorityRule = "Order by Page Count (Descending)";
 						break;
 				}
@@ -639,7 +639,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
 				string taskType = "";
 				switch (policy.ResponseType)
 				{
-					case SelneNiaCore.DAL.ResponseType.Reorganize:
+					case SelneNiaCore.DAL.ResponseType.Reorg:
 						taskType += "Reorganize";
 						break;
 					case SelneNiaCore.DAL.ResponseType.Rebuild:
@@ -696,7 +696,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
 						if (policy.OnSaturday) { days += " [Sat] "; }
 						schedType = string.Format("Daily at {0} on{1}", policy.StartTime.ToLocalTime().ToShortTimeString(), days);
 						break;
-					case SelneNiaCore.DAL.ScheduleType.Once:
+					case SelneNiaCore.DAL.ScheduleType.RunOnce:
 						schedType = string.Format("Run once on {0}", policy.StartTime.ToLocalTime());
 						break;
 				}

@@ -286,16 +286,16 @@ namespace SelneNia.UI.Controls.Views
             {
                 switch(item.ObjectType)
                 {
-                    case Sql.Level.SERVER:
+                    case Sql.Level.Server:
                         _indexCount = SDTICache.GetIndexCountForServer(item.Id).ToString();
                         break;
-                    case Sql.Level.DATABASE:
+                    case Sql.Level.Database:
                         _indexCount = SDTICache.GetIndexCountForDatabase(item.Id).ToString();
                         break;
-                    case Sql.Level.TABLE:
+                    case Sql.Level.Table:
                         _indexCount = SDTICache.GetIndexCountForTable(item.Id).ToString();
                         break;
-                    case Sql.Level.INDEX :
+                    case Sql.Level.Index :
                         _indexCount = "1";
                         break;
                 }
@@ -394,11 +394,11 @@ namespace SelneNia.UI.Controls.Views
 
             if(indexOverride)
             {
-                _imgAcceptable = Core.Res.GetImage(typeof(Gfx_ViewDetails), string.Format("{0}Acceptable{1}", prefix, Core.Cfg.IsFiltered(FragLevel.ACCEPTABLE) ? "Filtered" : ""));
-                _imgCaution = Core.Res.GetImage(typeof(Gfx_ViewDetails), string.Format("{0}Caution{1}", prefix, Core.Cfg.IsFiltered(FragLevel.CAUTION) ? "Filtered" : ""));
-                _imgCritical = Core.Res.GetImage(typeof(Gfx_ViewDetails), string.Format("{0}Critical{1}", prefix, Core.Cfg.IsFiltered(FragLevel.CRITICAL) ? "Filtered" : ""));
-                _imgExcluded = Core.Res.GetImage(typeof(Gfx_ViewDetails), string.Format("{0}Excluded{1}", prefix, Core.Cfg.IsFiltered(FragLevel.EXCLUDED) ? "Filtered" : ""));
-                _imgUnknown = Core.Res.GetImage(typeof(Gfx_ViewDetails), string.Format("{0}Unknown{1}", prefix, Core.Cfg.IsFiltered(FragLevel.UNKNOWN) ? "Filtered" : ""));
+                _imgAcceptable = Core.Res.GetImage(typeof(Gfx_ViewDetails), string.Format("{0}Acceptable{1}", prefix, Core.Cfg.IsFiltered(FragLevel.Acceptable) ? "Filtered" : ""));
+                _imgCaution = Core.Res.GetImage(typeof(Gfx_ViewDetails), string.Format("{0}Caution{1}", prefix, Core.Cfg.IsFiltered(FragLevel.Caution) ? "Filtered" : ""));
+                _imgCritical = Core.Res.GetImage(typeof(Gfx_ViewDetails), string.Format("{0}Critical{1}", prefix, Core.Cfg.IsFiltered(FragLevel.Critical) ? "Filtered" : ""));
+                _imgExcluded = Core.Res.GetImage(typeof(Gfx_ViewDetails), string.Format("{0}Excluded{1}", prefix, Core.Cfg.IsFiltered(FragLevel.Excluded) ? "Filtered" : ""));
+                _imgUnknown = Core.Res.GetImage(typeof(Gfx_ViewDetails), string.Format("{0}Unknown{1}", prefix, Core.Cfg.IsFiltered(FragLevel.Unknown) ? "Filtered" : ""));
 
                 _drawChildCounts = true;
                 _drawIndexCount = !_sourceRecord.IsIndex();
@@ -433,13 +433,13 @@ namespace SelneNia.UI.Controls.Views
             {
                 Sql.Level level;
                 if(_sourceRecord.IsServer())
-                    level = Sql.Level.SERVER;
+                    level = Sql.Level.Server;
                 else if(_sourceRecord.IsDatabase())
-                    level = Sql.Level.DATABASE;
+                    level = Sql.Level.Database;
                 else if(_sourceRecord.IsTable())
-                    level = Sql.Level.TABLE;
+                    level = Sql.Level.Table;
                 else
-                    level = Sql.Level.INDEX;
+                    level = Sql.Level.Index;
 
                 _imgBackground = Core.Gfx.SeverityImagesCache.SeverityImageCache[level][_sourceData.FragLevel];
             }

@@ -372,9 +372,9 @@ namespace SelneNia.UI.Controls.Views
             // Hidden tiles keep their current frame and are not repainted.
             if (_progress > 0 && Visible)
             {
-                if (_action == ActionType.Analyze || 
+                if (_action == ActionType.AnalyzeFast || 
                     _action == ActionType.AnalyzeThorough || 
-                    _action == ActionType.AnalyzeThorough2)
+                    _action == ActionType.AnalyzeThoroughSampled)
                 {
                     // From -1 this gives (0 % 16) + 1 = 1; the result always stays between 1 and
                     // 16.
@@ -713,11 +713,11 @@ namespace SelneNia.UI.Controls.Views
             ActionType type;
             if (sender == btnFast)
             {
-                type = SelneNiaCore.DAL.ActionType.Analyze;
+                type = SelneNiaCore.DAL.ActionType.AnalyzeFast;
             }
             else if (sender == btnThoroughSampled)
             {
-                type = SelneNiaCore.DAL.ActionType.AnalyzeThorough2;
+                type = SelneNiaCore.DAL.ActionType.AnalyzeThoroughSampled;
             }
             else
             {
@@ -744,16 +744,16 @@ namespace SelneNia.UI.Controls.Views
             ActionType type;
             if (sender == btnReorganize)
             {
-                type = SelneNiaCore.DAL.ActionType.Defrag;
+                type = SelneNiaCore.DAL.ActionType.Reorganize;
             }
             else if (sender == btnRebuildOnline)
             {
-                type = SelneNiaCore.DAL.ActionType.DefragOnline;
+                type = SelneNiaCore.DAL.ActionType.RebuildOnline;
             }
             else
             {
                 // Reached by btnRebuildOffline, and by any other sender.
-                type = SelneNiaCore.DAL.ActionType.DefragThorough;
+                type = SelneNiaCore.DAL.ActionType.Rebuild;
             }
             SelneNiaCore.CoreGlobals.CentralJobManager.SubmitJob(type, SourceRecord);
         }
@@ -854,12 +854,12 @@ namespace SelneNia.UI.Controls.Views
         /// </summary>
         private void StartTracking()
         {
-            MouseHover.TRACKMOUSEEVENT tme = new MouseHover.TRACKMOUSEEVENT();
-                    tme.dwFlags = MouseHover.TME_HOVER;
+            Core.Util.MouseHover.TRACKMOUSEEVENT tme = new Core.Util.MouseHover.TRACKMOUSEEVENT();
+                    tme.dwFlags = Core.Util.MouseHover.TME_HOVER;
             // TrackMouseEvent requires cbSize to hold the structure size.
             tme.cbSize = Marshal.SizeOf(tme);
             tme.hwndTrack = this.Handle;
-            MouseHover.TrackMouseEvent(ref tme);
+            Core.Util.MouseHover.TrackMouseEvent(ref tme);
         }
         
         /// <summary>
@@ -882,7 +882,7 @@ namespace SelneNia.UI.Controls.Views
             // to disable these analyze types if we are dealing with SQL 2000.
             if (item.ServerVersion == ServerVersionType.SQL2005 ||
                 item.ServerVersion == ServerVersionType.SQL2008 ||
-                item.ServerVersion == ServerVersionType.SQL2008R2)
+                item.ServerVersion == ServerVersionType.SQL2012)
             {
                 // Sampled thorough analysis is enabled only for the three listed server versions;
                 // any other version disables it.
@@ -895,13 +895,13 @@ namespace SelneNia.UI.Controls.Views
 
             if (item.ServerVersion == ServerVersionType.SQL2005 ||
                 item.ServerVersion == ServerVersionType.SQL2008 ||
-                item.ServerVersion == ServerVersionType.SQL2008R2)
+                item.ServerVersion == ServerVersionType.SQL2012)
             {
-                if ((item.EngineEdition == EngineEdition.Enterprise || item.EngineEdition == EngineEdition.DeveloperEval) &&
+                if ((item.EngineEdition == EngineEdition.Enterprise) &&
                     !item.IsPartition())
                 {
-                    // Online rebuild also needs one of those versions, the Enterprise or
-                    // DeveloperEval edition, and a record that is not a partition.
+                    // Online rebuild also needs one of those versions, the Enterprise
+                    // edition (which Developer editions report), and a record that is not a partition.
                     btnRebuildOnline.Enabled = true;
                 }
                 else
@@ -995,7 +995,7 @@ namespace SelneNia.UI.Controls.Views
         {
             switch (level)
             {
-                case FragLevel.Normal:
+                case FragLevel.Acceptable:
                     _colorFrag = Color.LightGreen;
                     break;
                 case FragLevel.Caution:

@@ -86,7 +86,7 @@ namespace SelneNia.UI.Notifications.Balloon
             BackColorGradientAngle = 255;
             BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
             BackgroundImagePosition = DevComponents.DotNetBar.eBackgroundImagePosition.TopRight;
-            CaptionImage = Gfx.Gfx_Shell._24_streak;
+            CaptionImage = SelneNia.Gfx_Shell._24_streak;
             CausesValidation = false;
             ClientSize = new System.Drawing.Size(370, 137);
             Controls.Add(BodyText);

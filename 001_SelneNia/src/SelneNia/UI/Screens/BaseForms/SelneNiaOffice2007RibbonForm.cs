@@ -26,7 +26,7 @@ namespace SelneNia.UI.Screens.BaseForms
 			InitializeComponent();
 			// With Opaque set, the form does not paint its own background, and UpdateStyles is
 			// needed so the new styles apply to the window that already exists.
-			SetStyle(ControlStyles.Opaque | Util.Windowing.DefaultFormStyle, true);
+			SetStyle(ControlStyles.Opaque | Core.Util.Windowing.DefaultFormStyle, true);
 			UpdateStyles();
 		}
 		#endregion

@@ -75,7 +75,7 @@ namespace SelneNia.UI.Screens.MDIChildren
             comboAlertType.Items.Add(
                 new ImageComboBoxItem("Info", AlertType.Info, 0));
             comboAlertType.Items.Add(
-                new ImageComboBoxItem("Warning", AlertType.Warning, 1));
+                new ImageComboBoxItem("Warning", AlertType.Caution, 1));
             comboAlertType.Items.Add(
                 new ImageComboBoxItem("Error", AlertType.Error, 2));
             comboAlertType.GlyphAlignment = DevExpress.Utils.HorzAlignment.Center;
@@ -119,6 +119,12 @@ namespace SelneNia.UI.Screens.MDIChildren
 
             Thread.Sleep(0);
 
+        }
+
+        public override void InitializeForRepository()
+        {
+            base.InitializeForRepository();
+            Fill();
         }
 
         public override void RefreshView()

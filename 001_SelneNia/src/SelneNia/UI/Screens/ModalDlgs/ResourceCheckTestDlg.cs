@@ -240,10 +240,10 @@ namespace SelneNia.UI.Screens.ModalDlgs
 
       try
       {
-        // Only the two SQL2005 version values lead to a prompt; any other version, or a null
+        // Only SQL2005 leads to a prompt; any other version, or a null
         // server, just releases the worker.
         if (null != server
-          && (server.ServerVersion == ServerVersionType.SQL2005_5 || server.ServerVersion == ServerVersionType.SQL2005))
+          && (server.ServerVersion == ServerVersionType.SQL2005))
         {
           if (DialogResult.Yes == MessageDialog.Show(
             string.Format("OLE Automation procedures must be available to collect operating system statistics for {0}!\n\nThis is required for certain Resource Checks selected within the Policy.\n\n<FONT COLOR=RED>Would you like to enable <b>Ole Automation Procedures</b> for server {0}?</FONT>", server.Name),
@@ -530,7 +530,7 @@ namespace SelneNia.UI.Screens.ModalDlgs
         MessageDialog.Show(this,
           "The selected Resource Checks have been verified." + errorMsg,
           "Verify Complete",
-          _testFailed ? MessageBoxType.Warning : MessageBoxType.Info);
+          _testFailed ? MessageBoxType.Warning : MessageBoxType.Information);
         Text = "Resource Check Verify Complete";
       }
     }

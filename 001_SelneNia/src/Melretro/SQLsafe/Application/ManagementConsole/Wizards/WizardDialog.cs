@@ -16,7 +16,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using Melretro.SQLsafe.Application.ManagementCommands;
 using Indispensable;
 using Indispensable.Collections;
 using Indispensable.Mvc;
@@ -444,8 +443,8 @@ internal class WizardDialog : BaseForm, IDispatchCommandTarget<string>
     {
         // Names must be unique across the queued and loaded collections, because both are keyed by
         // name and the name also becomes the page's dispatch command ID.
-        ArgumentHelper.AssertNotNull( name, "name" );
-        ArgumentHelper.AssertNotNull( page, "page" );
+        ArgumentAid.AssertNotNull( name, "name" );
+        ArgumentAid.AssertNotNull( page, "page" );
         if ( _preCachePages.Contains( name ) || _pageCollection.Contains( name ) )
             throw new InvalidOperationException( string.Format( "The Wizard already contains a pageEntry with the name \"{0}.\"", name ) );
 
@@ -1112,7 +1111,7 @@ internal class WizardDialog : BaseForm, IDispatchCommandTarget<string>
             System.Windows.Forms.Label _lbl3D_2;
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(WizardDialog));
             this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
-            this._tab = new Melretro.SQLsafe.Application.ManagementConsole.Wizards.SelectionTabControl();
+            this._tab = new Melretro.SQLsafe.Application.ManagementConsole.SelectionTabControl();
             this._pnlPageContainer = new System.Windows.Forms.Panel();
             this._pnlHeader = new System.Windows.Forms.Panel();
             this._btnCancel = new DevComponents.DotNetBar.ButtonX();
@@ -1183,7 +1182,7 @@ internal class WizardDialog : BaseForm, IDispatchCommandTarget<string>
             this._tab.Size = new System.Drawing.Size(122, 418);
             this._tab.TabIndex = 0;
             this._tab.TabStop = false;
-            this._tab.SelectedIndexChanged += new System.EventHandler<Melretro.SQLsafe.Application.ManagementConsole.Wizards.SelectedIndexChangedEventArgs>(this._tab_SelectedIndexChanged);
+            this._tab.SelectedIndexChanged += new System.EventHandler<Melretro.SQLsafe.Application.ManagementConsole.SelectedIndexChangedEventArgs>(this._tab_SelectedIndexChanged);
             // 
             // _pnlPageContainer
             // 

@@ -12,7 +12,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Melretro.SQLsafe.Application.ManagementCommands;
+using Indispensable;
 using Indispensable.Collections;
 using Indispensable.Mvc;
 
@@ -292,9 +292,9 @@ namespace Melretro.SQLsafe.Application.ManagementConsole.Wizards.WizardPages
                 if (WizardDispatchControllerInitialized)
                     throw new InvalidOperationException("WizardDispatchController cannot be changed once it is set.");
 
-                // The value goes through ArgumentHelper.AssertNotNull before it is stored, which
+                // The value goes through ArgumentAid.AssertNotNull before it is stored, which
                 // keeps WizardDispatchControllerInitialized consistent with the getter.
-                ArgumentHelper.AssertNotNull(value, "WizardDispatchController");
+                ArgumentAid.AssertNotNull(value, "WizardDispatchController");
                 _wizardDispatchController = value;
             }
         }
