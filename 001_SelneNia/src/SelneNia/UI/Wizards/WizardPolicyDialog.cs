@@ -1,14 +1,14 @@
 /*
  * The policy wizard: targets, thresholds, filters, response, schedule, resource checks, alerts and
- * the general properties, all editing one Policy. Finish validates every page; when the dialog then
- * closes with OK the policy is inserted (or, in edit mode, updated) in the repository, the service
- * is told the policy changed and the console's listeners are notified. A failed save keeps the
- * wizard open.
+ * the general properties, all editing one Policy. Finish validates every page, then inserts the
+ * policy (or, in edit mode, updates it) in the repository, tells the service the policy changed and
+ * notifies the console's listeners. A failed save keeps the wizard open.
  */
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using BBS.TracerX;
+using Indispensable.Mvc;
 using Melretro.SQLsafe.Application.ManagementConsole;
 using Melretro.SQLsafe.Application.ManagementConsole.Wizards;
 using SelneNia.UI.Controls.PolicyWizard;
@@ -51,14 +51,18 @@ namespace SelneNia.UI.Wizards
             get { return _isCanceled; }
         }
 
-        protected override void OnFormClosing(FormClosingEventArgs e)
+        /// <summary>Finish saves the policy once every page validates; the wizard stays open when saving fails.</summary>
+        public override bool Execute(DispatchCommand<string> command)
         {
-            if (DialogResult == DialogResult.OK && _isCanceled && !Save())
+            if (command.ID != Dispid_Finish)
+                return base.Execute(command);
+            if (CanFinish(true, true) && Save())
             {
-                e.Cancel = true;
-                DialogResult = DialogResult.None;
+                DialogResult = DialogResult.OK;
+                if (!Modal)
+                    Close();
             }
-            base.OnFormClosing(e);
+            return true;
         }
 
         /// <summary>Stores the policy and tells the service and the console; false (after a message) on failure.</summary>

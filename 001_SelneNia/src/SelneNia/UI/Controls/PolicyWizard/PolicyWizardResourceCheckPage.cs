@@ -41,7 +41,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
                 ComboBox combo = AddCombo(this, 295, y, 190, comparisons, 0, delegate(int i) { c.ComparisonId = ResourceCheckMap.GetComparisonId(comparisons[i]); });
                 combo.SelectedIndex = Math.Max(0, Array.IndexOf(comparisons, ResourceCheckMap.GetName((ResourceCheckComparison)c.ComparisonId)));
                 TextBox value = Place(this, new TextBox { Text = c.Value }, 495, y, 120);
-                value.TextChanged += delegate { c.Value = value.Text; };
+                value.TextChanged += delegate { c.Value = value.Text; OnPageChanged(); };
                 y += 27;
             }
             Button verify = Place(this, new Button { Text = "Verify..." }, 620, 30, 70);

@@ -59,6 +59,8 @@ namespace SelneNia.UI.Controls.PolicyWizard
             }
             _tree.EndUpdate();
 
+            _tree.MouseUp += delegate { OnPageChanged(); };
+            _tree.KeyUp += delegate { OnPageChanged(); };
             PageExit += delegate { StoreRules(); };
             PageValidating += delegate(object sender, PageValidatingEventArgs e)
             {
@@ -125,6 +127,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
         internal void SetTarget(int id, bool include)
         {
             _tree.SetNodeState(_nodes[id], include ? CheckedState.Checked : CheckedState.Unchecked);
+            OnPageChanged();
         }
     }
 }

@@ -34,7 +34,7 @@ namespace SelneNia.UI.Screens.MDIChildren
             FormBorderStyle = FormBorderStyle.None;
             ControlBox = false;
 
-            var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 260, FixedPanel = FixedPanel.Panel1 };
+            var split = new SplitContainer { Size = new Size(1000, 600), SplitterDistance = 260, FixedPanel = FixedPanel.Panel1, Dock = DockStyle.Fill };
             navigator = new ServerNavigator { Dock = DockStyle.Fill };
             navigator.SetParent(this);
             split.Panel1.Controls.Add(navigator);
