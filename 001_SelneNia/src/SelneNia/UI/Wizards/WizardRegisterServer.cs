@@ -80,7 +80,12 @@ namespace SelneNia.UI.Wizards
                 return LicenseErrorMsgs.LicenseNoValidLicense;
             if (!licence.IsLicenseGoodForServerCount(SDTICache.GetServerCount() + 1))
                 return LicenseErrorMsgs.LicenseNoMoreLicenses;
+            return AddServer(name, authenticationType, login, password);
+        }
 
+        /// <summary>Registers the server and its objects once the licence allows it (Register checks).</summary>
+        internal static string AddServer(string name, int authenticationType, string login, string password)
+        {
             foreach (Server s in SDTICache.GetServers())
                 if (string.Compare(s.Name, name, StringComparison.OrdinalIgnoreCase) == 0)
                     return string.Format("{0} is already registered.", name);

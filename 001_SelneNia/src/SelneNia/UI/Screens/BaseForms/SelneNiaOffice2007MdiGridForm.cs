@@ -21,6 +21,9 @@ namespace SelneNia.UI.Screens.BaseForms
         // **** fields *********
         private GridView grid;
         private System.ComponentModel.IContainer components;
+        /// <summary>Asks for the export file (title, filter) and whether to open it; tests replace them.</summary>
+        internal static Func<string, string, string> AskFileName = ShowSaveFileDialog;
+        internal static Func<bool> AskOpen = () => MessageBox.Show("Do you want to open the exported file?", "Export To...", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
 
         // **** properties *********
 
@@ -56,7 +59,7 @@ namespace SelneNia.UI.Screens.BaseForms
 
         void FileExportHtml()
         {
-            string tempFileName = ShowSaveFileDialog("HTML Document", "HTML Documents|*.html");
+            string tempFileName = AskFileName("HTML Document", "HTML Documents|*.html");
             // An empty string means the dialog was cancelled, so nothing is written and no open
             // prompt appears.
             if (tempFileName.Length > 0)
@@ -68,7 +71,7 @@ namespace SelneNia.UI.Screens.BaseForms
 
         void FileExportXml()
         {
-            string tempFileName = ShowSaveFileDialog("XML Document", "XML Documents|*.xml");
+            string tempFileName = AskFileName("XML Document", "XML Documents|*.xml");
             if (tempFileName.Length > 0)
             {
                 ExportTo(new ExportXmlProvider(tempFileName));
@@ -78,7 +81,7 @@ namespace SelneNia.UI.Screens.BaseForms
 
         void FileExportXls()
         {
-            string tempFileName = ShowSaveFileDialog("Microsoft Excel Document", "Microsoft Excel|*.xls");
+            string tempFileName = AskFileName("Microsoft Excel Document", "Microsoft Excel|*.xls");
             if (tempFileName.Length > 0)
             {
                 Grid.ExportToXls(tempFileName, true);
@@ -88,7 +91,7 @@ namespace SelneNia.UI.Screens.BaseForms
 
         void FileExportText()
         {
-            string tempFileName = ShowSaveFileDialog("Text Document", "Text Files|*.txt");
+            string tempFileName = AskFileName("Text Document", "Text Files|*.txt");
             if (tempFileName.Length > 0)
             {
                 Grid.ExportToText(tempFileName);
@@ -100,7 +103,7 @@ namespace SelneNia.UI.Screens.BaseForms
         {
             // Asked after every successful save. Choosing No leaves the file on disk without
             // starting anything.
-            if (MessageBox.Show("Do you want to open the exported file?", "Export To...", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+            if (AskOpen())
             {
                 // Launches the file through its shell association with the Open verb. Any failure
                 // to start is caught and reported in a message box instead of propagating.
