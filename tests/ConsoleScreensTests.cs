@@ -56,7 +56,7 @@ namespace SelneNia.Tests
             }
         }
 
-        [Fact(Skip = "p_GetRecentBatchActivity/p_GetRecentActivityForBatchID read @ActivityFilterResult 0 as success; the console passes 1 (reported)")]
+        [Fact]
         public void ActivityResultFilterKeepsTheSuccessfulBatches()
         {
             AnalyzeAndReorganize();

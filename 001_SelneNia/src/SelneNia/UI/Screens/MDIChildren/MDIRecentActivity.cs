@@ -77,10 +77,10 @@ namespace SelneNia.UI.Screens.MDIChildren
             Fill();
         }
 
-        /// <summary>Index into the Shell's result list: 0 all, 1 success, 2 failure.</summary>
+        /// <summary>Index into the Shell's result list (0 all, 1 success, 2 failure) less one: the procedures read -1 any, 0 success, 1 failure.</summary>
         public void ResultFilterChanged(int index)
         {
-            _result = index == 1 ? 1 : index == 2 ? 0 : -1;
+            _result = index - 1;
             Fill();
         }
 
