@@ -964,6 +964,7 @@ internal class WizardDialog : BaseForm, IDispatchCommandTarget<string>
     {
         // enusure tab can change
         e.Cancel = !SelectPage( _pageCollection[e.Index].Name, true );
+        WizardDispatchController.QueryStatus();
     }
 
     /// <summary>
