@@ -90,7 +90,6 @@ namespace SelneNia.Tests
 
         public void Dispose()
         {
-            CoreGlobals.CentralJobManager.StopNow();
             if (xvfb != null) { xvfb.Kill(); xvfb.Dispose(); }
         }
     }

@@ -544,7 +544,8 @@ namespace SelneNiaCore.Chronos
         {
             using (logX.DebugCall())
             {
-                ScheduledBatchJob job = (ScheduledBatchJob) e.Job;
+                ScheduledBatchJob job = e.Job as ScheduledBatchJob;
+                if (job == null) return; // a manual job: no policy of ours
                 Policy policy = job.PolicyOwner;
                 //check if the policy is finished, if not, return
                 //get the list of scheduled jobs
