@@ -142,7 +142,7 @@ namespace SelneNia.Tests
         [Fact]
         public void RegisterAndRemoveAServer()
         {
-            string name = repo.Instance.Replace("localhost", "127.0.0.1");
+            string name = repo.Instance == "(local)" ? "127.0.0.1" : repo.Instance.Replace("localhost", "127.0.0.1");
             Assert.Null(WizardRegisterServer.AddServer(name, 1, "sa", "Sa#12345"));
             Assert.NotNull(WizardRegisterServer.AddServer(name, 1, "sa", "Sa#12345"));   // already registered
             Server added = SDTICache.GetServers().Single(s => s.Name == name);

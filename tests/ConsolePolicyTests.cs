@@ -115,7 +115,7 @@ namespace SelneNia.Tests
                 ResourceCheckMap.LoadDefaults(checks);
                 checks.ForEach(c => c.IsEnabled = true);
                 Policy policy = new Policy();
-                policy.PolicyRules = new List<PolicyToSDTIRecord> { new PolicyToSDTIRecord { idTargetItem = AllServers } };
+                policy.PolicyRules = new List<PolicyToSDTIRecord> { new PolicyToSDTIRecord { idTargetItem = server.Id } };
                 using (ResourceCheckTestDlg dlg = new ResourceCheckTestDlg(checks, policy))
                 {
                     List<string> messages = Ui.Answering(DialogResult.OK, dlg.Show, () => dlg.Text == "Resource Check Verify Complete");
