@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.Reflection;
 using SelneNiaCore;
 using SelneNiaCore.Alerting;
 using SelneNiaCore.DAL;
@@ -267,15 +266,17 @@ namespace SelneNia.Tests
         }
 
         [Fact]
-        public void EmailAddressesAreStoredOnceEach()
+        public void PolicyAlertAddressesJoinTheStoredListOnceEach()
         {
-            MethodInfo save = typeof(EmailHelper).GetMethod("SaveEmailAddress", BindingFlags.Static | BindingFlags.NonPublic);
             string a = Repo.Unique("a") + "@example.com", b = Repo.Unique("b") + "@example.com";
+            Policy policy = new Policy { Name = Repo.Unique("mail"), AlertEmailAddresses = a + "; " + b };
+            policy.idPolicy = PolicyDal.InsertPolicy(policy, Repo.Cs);
+            policy.AlertEmailAddresses = a.ToUpperInvariant() + "," + b;
+            PolicyDal.UpdatePolicy(policy, Repo.Cs);
+            PolicyDal.DeletePolicyAndTargets(policy.idPolicy, Repo.Cs);
             using (SqlConnection conn = new SqlConnection(Repo.Cs))
             {
                 conn.Open();
-                save.Invoke(null, new object[] { conn, a + "; " + b });
-                save.Invoke(null, new object[] { conn, a.ToUpperInvariant() + "," + b });
                 List<string> stored = EmailHelper.GetEmailAddressList(conn);
                 Assert.Single(stored, s => s == a);
                 Assert.Single(stored, s => s == b);

@@ -95,7 +95,7 @@ namespace SelneNiaCore.DAL
 
         /// <summary>
         /// Inserts the policy row and returns its new id (the caller stores it in policy.idPolicy).
-        /// Created (when not set) and LastModified are set to now.
+        /// Created (when not set) and LastModified are set to now; its alert addresses join the stored address list.
         /// </summary>
         public static int InsertPolicy(Policy policy, string connectionString)
         {
@@ -112,6 +112,7 @@ namespace SelneNiaCore.DAL
             using (SqlConnection connection = new SqlConnection(connectionString))
             {
                 connection.Open();
+                EmailHelper.SaveEmailAddress(connection, policy.AlertEmailAddresses);
                 using (SqlCommand cmd = new SqlCommand(INSERT_Policy, connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
@@ -129,7 +130,8 @@ namespace SelneNiaCore.DAL
         }
 
         /// <summary>
-        /// Updates the policy row (not its run times: see UpdatePolicyRunTimes). LastModified is set to now.
+        /// Updates the policy row (not its run times: see UpdatePolicyRunTimes). LastModified is set to now; its alert
+        /// addresses join the stored address list.
         /// </summary>
         public static void UpdatePolicy(Policy policy, string connectionString)
         {
@@ -141,6 +143,7 @@ namespace SelneNiaCore.DAL
             using (SqlConnection connection = new SqlConnection(connectionString))
             {
                 connection.Open();
+                EmailHelper.SaveEmailAddress(connection, policy.AlertEmailAddresses);
                 using (SqlCommand cmd = new SqlCommand(UPDATE_Policy, connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;

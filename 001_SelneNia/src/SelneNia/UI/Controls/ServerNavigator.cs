@@ -2180,6 +2180,7 @@ namespace SelneNia.UI.Controls
 
 	    protected override void Dispose(bool disposing)
 	    {
+	        CoreGlobals.CentralJobManager.JobCompleted -= CentralJobManager_JobCompleted;
 	        if (disposing && (components != null))
 	        {
 	            components.Dispose();
