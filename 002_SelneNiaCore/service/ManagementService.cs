@@ -9,6 +9,8 @@ namespace SelneNiaCore.Service
     /// </summary>
     public class ManagementService : ServiceBase
     {
+        private Thread _engine;
+
         public ManagementService()
         {
             ServiceName = SelneNia.Core.Remoting.DEFRAG_MANAGEMENT_SERVICE;
@@ -16,12 +18,18 @@ namespace SelneNiaCore.Service
 
         protected override void OnStart(string[] args)
         {
-            new Thread(ServiceEngine.Instance.Start) { IsBackground = true, Name = "ServiceEngine" }.Start();
+            _engine = new Thread(ServiceEngine.Instance.Start) { IsBackground = true, Name = "ServiceEngine" };
+            _engine.Start();
         }
 
         protected override void OnStop()
         {
-            ServiceEngine.Instance.Stop();
+            // While the engine's start still waits for a licence it holds the engine's start/stop lock: stop the
+            // scheduler then, and the engine's thread ends with the process.
+            if (_engine.IsAlive)
+                Chronos.ChronosEngine.Stop();
+            else
+                ServiceEngine.Instance.Stop();
         }
 
         public static void Main()
