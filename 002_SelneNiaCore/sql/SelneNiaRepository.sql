@@ -287,6 +287,24 @@ IF NOT EXISTS (SELECT * FROM dbo.SMTPSettings)
     VALUES (1, '', '', '', 0, 0, '', '', 0, '')
 GO
 
+-- INDEX_ROW (CentralDal.ReadIndex): the index rows of the registry with their names and last analysis
+IF OBJECT_ID('dbo.v_IndexRow') IS NOT NULL DROP VIEW dbo.v_IndexRow
+GO
+
+CREATE VIEW dbo.v_IndexRow
+AS
+SELECT i.ID, i.ServerID, i.DatabaseID, i.TableID, i.IndexID, d.SqlID AS DatabaseSqlID, t.SqlID AS TableSqlID,
+    i.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name AS TableName,
+    i.Name, t.SchemaName, t.IsSystem, i.IsClustered, i.IsAutomated, i.AnalysisState,
+    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
+FROM dbo.SDTI i
+    INNER JOIN dbo.SDTI t ON t.ID = i.TableID
+    INNER JOIN dbo.SDTI d ON d.ID = i.DatabaseID
+    INNER JOIN dbo.SDTI s ON s.ID = i.ServerID
+    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = i.AnalysisState
+WHERE i.ID = i.IndexID
+GO
+
 IF OBJECT_ID('dbo.p_SelectConfiguration') IS NOT NULL DROP PROCEDURE dbo.p_SelectConfiguration
 GO
 
@@ -484,16 +502,7 @@ GO
 
 CREATE PROCEDURE dbo.p_GetAllIndexes
 AS
-SELECT i.ID, i.ServerID, i.DatabaseID, i.TableID, i.IndexID, d.SqlID AS DatabaseSqlID, t.SqlID AS TableSqlID,
-    i.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name AS TableName,
-    i.Name, t.SchemaName, t.IsSystem, i.IsClustered, i.IsAutomated, i.AnalysisState,
-    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
-FROM dbo.SDTI i
-    INNER JOIN dbo.SDTI t ON t.ID = i.TableID
-    INNER JOIN dbo.SDTI d ON d.ID = i.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = i.ServerID
-    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = i.AnalysisState
-WHERE i.ID = i.IndexID
+SELECT * FROM dbo.v_IndexRow i
 ORDER BY i.ID
 GO
 
@@ -503,17 +512,8 @@ GO
 CREATE PROCEDURE dbo.p_GetIndexes
     @TableID int
 AS
-SELECT i.ID, i.ServerID, i.DatabaseID, i.TableID, i.IndexID, d.SqlID AS DatabaseSqlID, t.SqlID AS TableSqlID,
-    i.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name AS TableName,
-    i.Name, t.SchemaName, t.IsSystem, i.IsClustered, i.IsAutomated, i.AnalysisState,
-    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
-FROM dbo.SDTI i
-    INNER JOIN dbo.SDTI t ON t.ID = i.TableID
-    INNER JOIN dbo.SDTI d ON d.ID = i.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = i.ServerID
-    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = i.AnalysisState
-WHERE i.ID = i.IndexID
-    AND i.TableID = @TableID
+SELECT * FROM dbo.v_IndexRow i
+WHERE i.TableID = @TableID
 ORDER BY i.Name
 GO
 
@@ -523,17 +523,8 @@ GO
 CREATE PROCEDURE dbo.p_GetDatabaseIndexes
     @DatabaseID int
 AS
-SELECT i.ID, i.ServerID, i.DatabaseID, i.TableID, i.IndexID, d.SqlID AS DatabaseSqlID, t.SqlID AS TableSqlID,
-    i.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name AS TableName,
-    i.Name, t.SchemaName, t.IsSystem, i.IsClustered, i.IsAutomated, i.AnalysisState,
-    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
-FROM dbo.SDTI i
-    INNER JOIN dbo.SDTI t ON t.ID = i.TableID
-    INNER JOIN dbo.SDTI d ON d.ID = i.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = i.ServerID
-    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = i.AnalysisState
-WHERE i.ID = i.IndexID
-    AND i.DatabaseID = @DatabaseID
+SELECT * FROM dbo.v_IndexRow i
+WHERE i.DatabaseID = @DatabaseID
 ORDER BY i.ID
 GO
 
@@ -543,17 +534,8 @@ GO
 CREATE PROCEDURE dbo.p_GetServerIndexes
     @ServerID int
 AS
-SELECT i.ID, i.ServerID, i.DatabaseID, i.TableID, i.IndexID, d.SqlID AS DatabaseSqlID, t.SqlID AS TableSqlID,
-    i.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name AS TableName,
-    i.Name, t.SchemaName, t.IsSystem, i.IsClustered, i.IsAutomated, i.AnalysisState,
-    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
-FROM dbo.SDTI i
-    INNER JOIN dbo.SDTI t ON t.ID = i.TableID
-    INNER JOIN dbo.SDTI d ON d.ID = i.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = i.ServerID
-    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = i.AnalysisState
-WHERE i.ID = i.IndexID
-    AND i.ServerID = @ServerID
+SELECT * FROM dbo.v_IndexRow i
+WHERE i.ServerID = @ServerID
 ORDER BY i.ID
 GO
 
@@ -564,17 +546,8 @@ CREATE PROCEDURE dbo.p_GetIndexesByIndexType
     @TableID int,
     @IsClustered tinyint
 AS
-SELECT i.ID, i.ServerID, i.DatabaseID, i.TableID, i.IndexID, d.SqlID AS DatabaseSqlID, t.SqlID AS TableSqlID,
-    i.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name AS TableName,
-    i.Name, t.SchemaName, t.IsSystem, i.IsClustered, i.IsAutomated, i.AnalysisState,
-    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
-FROM dbo.SDTI i
-    INNER JOIN dbo.SDTI t ON t.ID = i.TableID
-    INNER JOIN dbo.SDTI d ON d.ID = i.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = i.ServerID
-    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = i.AnalysisState
-WHERE i.ID = i.IndexID
-    AND i.TableID = @TableID
+SELECT * FROM dbo.v_IndexRow i
+WHERE i.TableID = @TableID
     AND i.IsClustered = @IsClustered
 ORDER BY i.Name
 GO
@@ -585,17 +558,8 @@ GO
 CREATE PROCEDURE dbo.p_GetIndex
     @IndexID int
 AS
-SELECT i.ID, i.ServerID, i.DatabaseID, i.TableID, i.IndexID, d.SqlID AS DatabaseSqlID, t.SqlID AS TableSqlID,
-    i.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name AS TableName,
-    i.Name, t.SchemaName, t.IsSystem, i.IsClustered, i.IsAutomated, i.AnalysisState,
-    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
-FROM dbo.SDTI i
-    INNER JOIN dbo.SDTI t ON t.ID = i.TableID
-    INNER JOIN dbo.SDTI d ON d.ID = i.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = i.ServerID
-    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = i.AnalysisState
-WHERE i.ID = i.IndexID
-    AND i.ID = @IndexID
+SELECT * FROM dbo.v_IndexRow i
+WHERE i.ID = @IndexID
 GO
 
 IF OBJECT_ID('dbo.p_GetIndexCount') IS NOT NULL DROP PROCEDURE dbo.p_GetIndexCount
@@ -719,16 +683,7 @@ FROM dbo.SDTI t
 WHERE t.ID = t.TableID
 ORDER BY t.ID
 
-SELECT i.ID, i.ServerID, i.DatabaseID, i.TableID, i.IndexID, d.SqlID AS DatabaseSqlID, t.SqlID AS TableSqlID,
-    i.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name AS TableName,
-    i.Name, t.SchemaName, t.IsSystem, i.IsClustered, i.IsAutomated, i.AnalysisState,
-    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
-FROM dbo.SDTI i
-    INNER JOIN dbo.SDTI t ON t.ID = i.TableID
-    INNER JOIN dbo.SDTI d ON d.ID = i.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = i.ServerID
-    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = i.AnalysisState
-WHERE i.ID = i.IndexID
+SELECT * FROM dbo.v_IndexRow i
 ORDER BY i.ID
 
 SELECT p.ID, p.ServerID, p.DatabaseID, p.TableID, p.IndexID, p.PartitionID, d.SqlID AS DatabaseSqlID,
