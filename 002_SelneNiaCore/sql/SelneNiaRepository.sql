@@ -287,6 +287,53 @@ IF NOT EXISTS (SELECT * FROM dbo.SMTPSettings)
     VALUES (1, '', '', '', 0, 0, '', '', 0, '')
 GO
 
+-- PART_ROW (CentralDal.ReadPartition): the partition rows of the registry with their names and last analysis
+IF OBJECT_ID('dbo.v_PartitionRow') IS NOT NULL DROP VIEW dbo.v_PartitionRow
+GO
+
+CREATE VIEW dbo.v_PartitionRow
+AS
+SELECT p.ID, p.ServerID, p.DatabaseID, p.TableID, p.IndexID, p.PartitionID, d.SqlID AS DatabaseSqlID,
+    t.SqlID AS TableSqlID, i.SqlID AS IndexSqlID, p.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName,
+    d.Name AS DatabaseName, t.Name AS TableName, i.Name AS IndexName, p.Name, t.SchemaName, t.IsSystem,
+    i.IsClustered, p.IsAutomated, p.AnalysisState,
+    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
+FROM dbo.SDTI p
+    INNER JOIN dbo.SDTI i ON i.ID = p.IndexID
+    INNER JOIN dbo.SDTI t ON t.ID = p.TableID
+    INNER JOIN dbo.SDTI d ON d.ID = p.DatabaseID
+    INNER JOIN dbo.SDTI s ON s.ID = p.ServerID
+    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = p.AnalysisState
+WHERE p.ID = p.PartitionID
+GO
+
+-- TABLE_ROW (CentralDal.ReadTable): the table rows of the registry with their names
+IF OBJECT_ID('dbo.v_TableRow') IS NOT NULL DROP VIEW dbo.v_TableRow
+GO
+
+CREATE VIEW dbo.v_TableRow
+AS
+SELECT t.ID, t.ServerID, t.DatabaseID, t.TableID, d.SqlID AS DatabaseSqlID, t.SqlID, s.ServerVersion,
+    s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name, t.SchemaName, t.IsSystem, t.IsAutomated
+FROM dbo.SDTI t
+    INNER JOIN dbo.SDTI d ON d.ID = t.DatabaseID
+    INNER JOIN dbo.SDTI s ON s.ID = t.ServerID
+WHERE t.ID = t.TableID
+GO
+
+-- DB_ROW (CentralDal.ReadDatabase): the database rows of the registry with their server
+IF OBJECT_ID('dbo.v_DatabaseRow') IS NOT NULL DROP VIEW dbo.v_DatabaseRow
+GO
+
+CREATE VIEW dbo.v_DatabaseRow
+AS
+SELECT d.ID, d.ServerID, d.DatabaseID, d.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName,
+    d.Name, d.IsSystem, d.IsAutomated, d.AnalysisState
+FROM dbo.SDTI d
+    INNER JOIN dbo.SDTI s ON s.ID = d.ServerID
+WHERE d.ID = d.DatabaseID
+GO
+
 -- INDEX_ROW (CentralDal.ReadIndex): the index rows of the registry with their names and last analysis
 IF OBJECT_ID('dbo.v_IndexRow') IS NOT NULL DROP VIEW dbo.v_IndexRow
 GO
@@ -411,12 +458,8 @@ GO
 CREATE PROCEDURE dbo.p_GetDatabases
     @ServerID int
 AS
-SELECT d.ID, d.ServerID, d.DatabaseID, d.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName,
-    d.Name, d.IsSystem, d.IsAutomated, d.AnalysisState
-FROM dbo.SDTI d
-    INNER JOIN dbo.SDTI s ON s.ID = d.ServerID
-WHERE d.ID = d.DatabaseID
-    AND d.ServerID = @ServerID
+SELECT * FROM dbo.v_DatabaseRow d
+WHERE d.ServerID = @ServerID
 ORDER BY d.Name
 GO
 
@@ -426,12 +469,8 @@ GO
 CREATE PROCEDURE dbo.p_GetDatabase
     @DatabaseID int
 AS
-SELECT d.ID, d.ServerID, d.DatabaseID, d.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName,
-    d.Name, d.IsSystem, d.IsAutomated, d.AnalysisState
-FROM dbo.SDTI d
-    INNER JOIN dbo.SDTI s ON s.ID = d.ServerID
-WHERE d.ID = d.DatabaseID
-    AND d.ID = @DatabaseID
+SELECT * FROM dbo.v_DatabaseRow d
+WHERE d.ID = @DatabaseID
 GO
 
 IF OBJECT_ID('dbo.p_GetDatabaseCount') IS NOT NULL DROP PROCEDURE dbo.p_GetDatabaseCount
@@ -448,13 +487,8 @@ GO
 CREATE PROCEDURE dbo.p_GetTables
     @DatabaseID int
 AS
-SELECT t.ID, t.ServerID, t.DatabaseID, t.TableID, d.SqlID AS DatabaseSqlID, t.SqlID, s.ServerVersion,
-    s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name, t.SchemaName, t.IsSystem, t.IsAutomated
-FROM dbo.SDTI t
-    INNER JOIN dbo.SDTI d ON d.ID = t.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = t.ServerID
-WHERE t.ID = t.TableID
-    AND t.DatabaseID = @DatabaseID
+SELECT * FROM dbo.v_TableRow t
+WHERE t.DatabaseID = @DatabaseID
 ORDER BY t.SchemaName, t.Name
 GO
 
@@ -464,14 +498,9 @@ GO
 CREATE PROCEDURE dbo.p_GetServerTables
     @ServerID int
 AS
-SELECT t.ID, t.ServerID, t.DatabaseID, t.TableID, d.SqlID AS DatabaseSqlID, t.SqlID, s.ServerVersion,
-    s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name, t.SchemaName, t.IsSystem, t.IsAutomated
-FROM dbo.SDTI t
-    INNER JOIN dbo.SDTI d ON d.ID = t.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = t.ServerID
-WHERE t.ID = t.TableID
-    AND t.ServerID = @ServerID
-ORDER BY d.Name, t.SchemaName, t.Name
+SELECT * FROM dbo.v_TableRow t
+WHERE t.ServerID = @ServerID
+ORDER BY t.DatabaseName, t.SchemaName, t.Name
 GO
 
 IF OBJECT_ID('dbo.p_GetTable') IS NOT NULL DROP PROCEDURE dbo.p_GetTable
@@ -480,13 +509,8 @@ GO
 CREATE PROCEDURE dbo.p_GetTable
     @TableID int
 AS
-SELECT t.ID, t.ServerID, t.DatabaseID, t.TableID, d.SqlID AS DatabaseSqlID, t.SqlID, s.ServerVersion,
-    s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name, t.SchemaName, t.IsSystem, t.IsAutomated
-FROM dbo.SDTI t
-    INNER JOIN dbo.SDTI d ON d.ID = t.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = t.ServerID
-WHERE t.ID = t.TableID
-    AND t.ID = @TableID
+SELECT * FROM dbo.v_TableRow t
+WHERE t.ID = @TableID
 GO
 
 IF OBJECT_ID('dbo.p_GetTableCount') IS NOT NULL DROP PROCEDURE dbo.p_GetTableCount
@@ -576,19 +600,8 @@ GO
 CREATE PROCEDURE dbo.p_GetPartitions
     @IndexID int
 AS
-SELECT p.ID, p.ServerID, p.DatabaseID, p.TableID, p.IndexID, p.PartitionID, d.SqlID AS DatabaseSqlID,
-    t.SqlID AS TableSqlID, i.SqlID AS IndexSqlID, p.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName,
-    d.Name AS DatabaseName, t.Name AS TableName, i.Name AS IndexName, p.Name, t.SchemaName, t.IsSystem,
-    i.IsClustered, p.IsAutomated, p.AnalysisState,
-    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
-FROM dbo.SDTI p
-    INNER JOIN dbo.SDTI i ON i.ID = p.IndexID
-    INNER JOIN dbo.SDTI t ON t.ID = p.TableID
-    INNER JOIN dbo.SDTI d ON d.ID = p.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = p.ServerID
-    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = p.AnalysisState
-WHERE p.ID = p.PartitionID
-    AND p.IndexID = @IndexID
+SELECT * FROM dbo.v_PartitionRow p
+WHERE p.IndexID = @IndexID
 ORDER BY p.SqlID
 GO
 
@@ -598,19 +611,8 @@ GO
 CREATE PROCEDURE dbo.p_GetPartition
     @PartitionID int
 AS
-SELECT p.ID, p.ServerID, p.DatabaseID, p.TableID, p.IndexID, p.PartitionID, d.SqlID AS DatabaseSqlID,
-    t.SqlID AS TableSqlID, i.SqlID AS IndexSqlID, p.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName,
-    d.Name AS DatabaseName, t.Name AS TableName, i.Name AS IndexName, p.Name, t.SchemaName, t.IsSystem,
-    i.IsClustered, p.IsAutomated, p.AnalysisState,
-    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
-FROM dbo.SDTI p
-    INNER JOIN dbo.SDTI i ON i.ID = p.IndexID
-    INNER JOIN dbo.SDTI t ON t.ID = p.TableID
-    INNER JOIN dbo.SDTI d ON d.ID = p.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = p.ServerID
-    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = p.AnalysisState
-WHERE p.ID = p.PartitionID
-    AND p.ID = @PartitionID
+SELECT * FROM dbo.v_PartitionRow p
+WHERE p.ID = @PartitionID
 GO
 
 IF OBJECT_ID('dbo.p_GetAllIndexesAndPartitions') IS NOT NULL DROP PROCEDURE dbo.p_GetAllIndexesAndPartitions
@@ -668,36 +670,16 @@ FROM dbo.SDTI s
 WHERE s.ID = s.ServerID
 ORDER BY s.ID
 
-SELECT d.ID, d.ServerID, d.DatabaseID, d.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName,
-    d.Name, d.IsSystem, d.IsAutomated, d.AnalysisState
-FROM dbo.SDTI d
-    INNER JOIN dbo.SDTI s ON s.ID = d.ServerID
-WHERE d.ID = d.DatabaseID
+SELECT * FROM dbo.v_DatabaseRow d
 ORDER BY d.ID
 
-SELECT t.ID, t.ServerID, t.DatabaseID, t.TableID, d.SqlID AS DatabaseSqlID, t.SqlID, s.ServerVersion,
-    s.EngineEdition, s.Name AS ServerName, d.Name AS DatabaseName, t.Name, t.SchemaName, t.IsSystem, t.IsAutomated
-FROM dbo.SDTI t
-    INNER JOIN dbo.SDTI d ON d.ID = t.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = t.ServerID
-WHERE t.ID = t.TableID
+SELECT * FROM dbo.v_TableRow t
 ORDER BY t.ID
 
 SELECT * FROM dbo.v_IndexRow i
 ORDER BY i.ID
 
-SELECT p.ID, p.ServerID, p.DatabaseID, p.TableID, p.IndexID, p.PartitionID, d.SqlID AS DatabaseSqlID,
-    t.SqlID AS TableSqlID, i.SqlID AS IndexSqlID, p.SqlID, s.ServerVersion, s.EngineEdition, s.Name AS ServerName,
-    d.Name AS DatabaseName, t.Name AS TableName, i.Name AS IndexName, p.Name, t.SchemaName, t.IsSystem,
-    i.IsClustered, p.IsAutomated, p.AnalysisState,
-    a.CountPages, a.AvgFragPercent, a.AvgPageDensity, a.AvgRecordSize, a.WhenCounted
-FROM dbo.SDTI p
-    INNER JOIN dbo.SDTI i ON i.ID = p.IndexID
-    INNER JOIN dbo.SDTI t ON t.ID = p.TableID
-    INNER JOIN dbo.SDTI d ON d.ID = p.DatabaseID
-    INNER JOIN dbo.SDTI s ON s.ID = p.ServerID
-    LEFT OUTER JOIN dbo.analysis_state a ON a.ID = p.AnalysisState
-WHERE p.ID = p.PartitionID
+SELECT * FROM dbo.v_PartitionRow p
 ORDER BY p.ID
 GO
 
