@@ -24,6 +24,7 @@ namespace SelneNia.UI.Screens.MDIChildren
         private static readonly object[][] reports =
         {
             new object[] { 1, "All Registered Objects", "rs_GetAllRegisteredObjects" },
+            new object[] { 2, "Fragmentation History", "rs_GetFragmentationHistory" },
             new object[] { 3, "Servers", "rs_GetLinkedServers" },
             new object[] { 4, "Databases", "rs_GetDatabaseProperties" },
             new object[] { 5, "Tables", "rs_GetTableProperties" },
