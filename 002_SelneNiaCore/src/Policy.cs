@@ -319,13 +319,15 @@ namespace SelneNiaCore
                 bool included = false;
                 foreach (PolicyToSDTIRecord rule in PolicyRules)
                 {
-                    SDTIRecord target = rule.idTargetItem == -2000000001 ? null : SDTICache.GetSDTIRecord(rule.idTargetItem);
-                    if (rule.idTargetItem == server.Id && rule.IsExcluded)
+                    if (rule.IsExcluded)
                     {
-                        included = false;
-                        break;
+                        if (rule.idTargetItem == server.Id)
+                        {
+                            included = false;
+                            break;
+                        }
                     }
-                    if (!rule.IsExcluded && (target == null && rule.idTargetItem == -2000000001 || target != null && target.ServerId == server.Id))
+                    else if (rule.idTargetItem == -2000000001 || SDTICache.GetSDTIRecord(rule.idTargetItem)?.ServerId == server.Id)
                     {
                         included = true;
                     }

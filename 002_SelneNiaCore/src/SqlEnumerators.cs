@@ -127,15 +127,7 @@ namespace SelneNiaCore
                                 i.SqlId = indexSqlId;
                                 i.Name = reader.GetString(5);
                                 i.IsClustered = reader.GetBoolean(6);
-                                i.SchemaName = table.Table.SchemaName;
-                                i.IsSystem = table.Table.IsSystem;
-                                i.ServerName = database.ServerName;
-                                i.DatabaseName = database.Name;
-                                i.DatabaseSqlId = database.SqlId;
-                                i.TableName = table.Table.Name;
-                                i.TableSqlId = tableSqlId;
-                                i.ServerVersion = database.ServerVersion;
-                                i.EngineEdition = database.EngineEdition;
+                                Locate(i, database, table.Table);
                                 index = new IndexContainer(i);
                                 table.Indexes.Add(index);
                             }
@@ -144,16 +136,8 @@ namespace SelneNiaCore
                             p.Name = index.Index.Name;
                             p.IndexName = index.Index.Name;
                             p.IndexSqlId = indexSqlId;
-                            p.SchemaName = index.Index.SchemaName;
-                            p.IsSystem = index.Index.IsSystem;
                             p.IsClustered = index.Index.IsClustered;
-                            p.ServerName = database.ServerName;
-                            p.DatabaseName = database.Name;
-                            p.DatabaseSqlId = database.SqlId;
-                            p.TableName = table.Table.Name;
-                            p.TableSqlId = tableSqlId;
-                            p.ServerVersion = database.ServerVersion;
-                            p.EngineEdition = database.EngineEdition;
+                            Locate(p, database, table.Table);
                             index.Partitions.Add(p);
                         }
                     }
@@ -173,6 +157,20 @@ namespace SelneNiaCore
                 logX.Error("GetTablesAndIndexesFast(" + database.ServerName + "." + database.Name + ")", ex);
                 return false;
             }
+        }
+
+        /// <summary>Sets where an index or partition lives: its server, database and table.</summary>
+        private static void Locate(Index index, Database database, Table table)
+        {
+            index.SchemaName = table.SchemaName;
+            index.IsSystem = table.IsSystem;
+            index.ServerName = database.ServerName;
+            index.DatabaseName = database.Name;
+            index.DatabaseSqlId = database.SqlId;
+            index.TableName = table.Name;
+            index.TableSqlId = table.SqlId;
+            index.ServerVersion = database.ServerVersion;
+            index.EngineEdition = database.EngineEdition;
         }
 
         public static List<Table> GetTables(Database database)
