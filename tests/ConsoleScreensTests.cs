@@ -118,18 +118,21 @@ namespace SelneNia.Tests
         }
 
         [Fact]
-        public void ToDoAutoFixSubmitsTheRecommendedAction()
+        public void ToDoAutoFixRunsTheRecommendedActionAndTheItemLeavesTheList()
         {
             var item = new ToDoRecord { TargetItemId = repo.Clustered.Id, DetectedOn = DateTime.UtcNow, Problem = 1, RecommendedAction = ActionType.Rebuild, IdPolicy = -2000000001 };
             Assert.True(CentralDal.AddToDo(item, CoreGlobals.RepositoryConnectionString));
             using (var screen = new MDIToDo())
             {
                 screen.InitializeForRepository();
-                int submitted = 0;
-                ConsoleRepository.RunJob(() => submitted = screen.AutoFixAll());
-                Assert.True(submitted >= 1);
+                var view = (DevExpress.XtraGrid.Views.Grid.GridView)ConsoleRepository.Field(screen, "toDoView");
+                Func<List<ToDo>> listed = () => ((IEnumerable)view.GridControl.DataSource).Cast<ToDo>().ToList();
+                Assert.Contains(listed(), t => t.TargetItemId == item.TargetItemId);
+                ConsoleRepository.RunJob(() => screen.AutoFixAll());
+                Assert.DoesNotContain(listed(), t => t.TargetItemId == item.TargetItemId);
             }
-            Assert.Contains(CentralDal.GetRecentBatchActivity(CoreGlobals.RepositoryConnectionString), b => b.ActionType == ActionType.Rebuild);
+            Assert.DoesNotContain(CentralDal.GetToDoList(CoreGlobals.RepositoryConnectionString), t => t.TargetItemId == item.TargetItemId);
+            Assert.Contains(CentralDal.GetRecentBatchActivity(CoreGlobals.RepositoryConnectionString), b => b.ActionType == ActionType.Rebuild && b.OwnerId == repo.Clustered.Id);
         }
 
         [Fact]

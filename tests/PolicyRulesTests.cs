@@ -120,8 +120,12 @@ namespace SelneNia.Tests
             Assert.Equal(early, policy.InsureIsLegalTimeToExecute(early, false));
             Assert.Equal(today.AddHours(22), policy.InsureIsLegalTimeToExecute(outside, false).ToLocalTime());
 
-            TimeSpan left = policy.TimeUntilForceStop();
-            Assert.True(left >= TimeSpan.Zero && left <= TimeSpan.FromHours(4));
+            DateTime now = DateTime.Now;
+            policy.WindowStart = now.AddHours(-1).ToUniversalTime();
+            policy.WindowEnd = now.AddHours(2).ToUniversalTime();
+            Assert.InRange(policy.TimeUntilForceStop(), TimeSpan.FromHours(2) - TimeSpan.FromMinutes(1), TimeSpan.FromHours(2));
+            policy.WindowStart = now.AddHours(1).ToUniversalTime();
+            Assert.Equal(TimeSpan.Zero, policy.TimeUntilForceStop());
         }
 
         [Fact]

@@ -952,6 +952,9 @@ INSERT INTO dbo.activity_log (BatchID, TargetItemID, ActionType, AnalysisStateSt
     ActualStart, ActualFinish, IsScheduled, IsEscalation, Success, Details)
 VALUES (@BatchID, @TargetItemID, @ActionType, @AnalysisStateStart, @AnalysisStateFinish, @ActualStart,
     @ActualFinish, @IsScheduled, @IsEscalation, @Success, @Details)
+-- a to-do item is done once its recommended action has run successfully on its object
+IF @Success = 1
+    DELETE FROM dbo.ToDo WHERE TargetItemID = @TargetItemID AND RecommendedAction = @ActionType
 GO
 
 IF OBJECT_ID('dbo.p_DeleteActivityLogsByTargetObject') IS NOT NULL DROP PROCEDURE dbo.p_DeleteActivityLogsByTargetObject

@@ -2181,6 +2181,7 @@ namespace SelneNia.UI.Controls
 	    protected override void Dispose(bool disposing)
 	    {
 	        CoreGlobals.CentralJobManager.JobCompleted -= CentralJobManager_JobCompleted;
+	        Core.Evt.ReloadTree -= Evt_ReloadTree;
 	        if (disposing && (components != null))
 	        {
 	            components.Dispose();

@@ -179,19 +179,17 @@ namespace SelneNia.UI.Screens
 			return tab;
 		}
 
-		/// <summary>Export, mail and print of the active screen's grid.</summary>
+		/// <summary>Export and print of the active screen's grid.</summary>
 		private RibbonBar GridBar()
 		{
 			ButtonItem export = Button(null, "Export", Gfx_Shell.export48, null);
-			ButtonItem mail = Button(null, "Mail", Gfx_Shell.mail, null);
-			export.AutoExpandOnClick = mail.AutoExpandOnClick = true;
+			export.AutoExpandOnClick = true;
 			foreach (ExportFormat f in Enum.GetValues(typeof(ExportFormat)))
 			{
 				ExportFormat format = f;
 				export.SubItems.Add(Button(null, f.ToString().ToUpper(), null, delegate { ExportActive(format); }));
-				mail.SubItems.Add(Button(null, f.ToString().ToUpper(), null, delegate { MailActive(format); }));
 			}
-			return Bar("Grid", export, mail, Button(null, "Print", Gfx_Shell._48_Printer, delegate { PrintActive(); }));
+			return Bar("Grid", export, Button(null, "Print", Gfx_Shell._48_Printer, delegate { PrintActive(); }));
 		}
 	}
 }

@@ -197,12 +197,6 @@ namespace SelneNia.UI.Screens
 			if (target != null) target.Export(format);
 		}
 
-		private void MailActive(ExportFormat format)
-		{
-			IMail target = ActiveMdiChild as IMail;
-			if (target != null) target.Send(format);
-		}
-
 		private void PrintActive()
 		{
 			IPrint target = ActiveMdiChild as IPrint;

@@ -53,7 +53,7 @@ namespace SelneNia.UI.Wizards
                 _targets.Items.Add(new Target(s));
                 foreach (Database d in SDTICache.GetDatabases(s.Id)) _targets.Items.Add(new Target(d));
             }
-            var run = new Button { Text = "Run", Location = new Point(250, 320), DialogResult = DialogResult.OK };
+            var run = new Button { Text = "Run", Location = new Point(250, 320) };
             var cancel = new Button { Text = "Cancel", Location = new Point(332, 320), DialogResult = DialogResult.Cancel };
             run.Click += run_Click;
             Controls.AddRange(new Control[] { new Label { Text = "Action:", Location = new Point(12, 15), Width = 60 }, _action,
@@ -84,7 +84,10 @@ namespace SelneNia.UI.Wizards
             if (Submit() == 0)
             {
                 MessageBox.Show(this, "Check at least one server or database.", Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                DialogResult = DialogResult.None;
+            }
+            else
+            {
+                DialogResult = DialogResult.OK;
             }
         }
 

@@ -40,7 +40,7 @@ namespace SelneNia.UI.Wizards
             _login = new TextBox { Location = new Point(120, 96), Width = 246, Enabled = false };
             _password = new TextBox { Location = new Point(120, 126), Width = 246, UseSystemPasswordChar = true, Enabled = false };
             _sql.CheckedChanged += (s, e) => _login.Enabled = _password.Enabled = _sql.Checked;
-            var register = new Button { Text = "Register", Location = new Point(210, 162), DialogResult = DialogResult.OK };
+            var register = new Button { Text = "Register", Location = new Point(210, 162) };
             var cancel = new Button { Text = "Cancel", Location = new Point(292, 162), DialogResult = DialogResult.Cancel };
             register.Click += register_Click;
             Controls.AddRange(new Control[] { new Label { Text = "SQL Server:", Location = new Point(12, 15), Width = 100 }, _server, _windows, _sql,
@@ -60,7 +60,10 @@ namespace SelneNia.UI.Wizards
             if (error != null)
             {
                 MessageBox.Show(this, error, Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                DialogResult = DialogResult.None;
+            }
+            else
+            {
+                DialogResult = DialogResult.OK;
             }
         }
 

@@ -40,11 +40,11 @@ namespace SelneNia.UI.Controls.PolicyWizard
             Title = "Alerts";
             if (!isOpenedForEdit)
             {
-                Subtitle = "Modify the Alerts for this Policy.";                
+                Subtitle = "Define the Alerts for this Policy.";                
             }
             else
             {
-                Subtitle = "Define the Alerts for this Policy.";
+                Subtitle = "Modify the Alerts for this Policy.";
             }
         }
 
@@ -245,7 +245,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
         {
             EmailListDlg listForm = new EmailListDlg();
 
-            if (DialogResult.OK == listForm.ShowDialog())
+            if (DialogResult.OK == listForm.ShowDialog() && listForm.EmailAddresses.Length > 0)
             {
                 if (txtAlertEmailAddresses.Text.Length > 0)
                 {

@@ -61,6 +61,8 @@ namespace SelneNia.UI.Controls.PolicyWizard
         {
             NumericUpDown number = Place(parent, new NumericUpDown { Maximum = max, Value = Math.Max(0, Math.Min(max, value)) }, x, y, 70);
             number.ValueChanged += delegate { changed(number.Value); OnPageChanged(); };
+            // Mono leaves typed text unparsed when the box loses focus: the typed number becomes the value here.
+            number.Validating += delegate { decimal typed; if (decimal.TryParse(number.Text, out typed)) number.Value = Math.Max(number.Minimum, Math.Min(number.Maximum, typed)); };
             return number;
         }
 

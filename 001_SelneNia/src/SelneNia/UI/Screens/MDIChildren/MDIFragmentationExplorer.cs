@@ -103,7 +103,7 @@ namespace SelneNia.UI.Screens.MDIChildren
         public override void InitializeForRepository()
         {
             base.InitializeForRepository();
-            navigator.RefreshView();
+            Evt.ReloadTree_Notify();
         }
 
         public override void RefreshView()

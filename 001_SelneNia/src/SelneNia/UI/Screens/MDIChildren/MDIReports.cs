@@ -60,7 +60,7 @@ namespace SelneNia.UI.Screens.MDIChildren
             from = new DateTimePicker { Width = 110, Format = DateTimePickerFormat.Short };
             to = new DateTimePicker { Width = 110, Format = DateTimePickerFormat.Short };
             minPages = new NumericUpDown { Width = 70, Maximum = int.MaxValue };
-            clustered = new CheckBox { Text = "Clustered only", AutoSize = true };
+            clustered = new CheckBox { Text = "Clustered indexes (unticked: nonclustered)", AutoSize = true };
             filters.Controls.AddRange(new Control[] { Caption("Report"), report, Caption("Server"), server, Caption("Database"), database,
                 Caption("Table"), table, Caption("From"), from, Caption("To"), to, Caption("Min pages"), minPages, clustered });
             Controls.Add(filters);

@@ -30,6 +30,24 @@ namespace SelneNia.UI.Screens.MDIChildren
                 "Problem", "Problem", "Solution", "Recommended Action", "ServerName", "Server", "DatabaseName", "Database", "TableName", "Table",
                 "IndexName", "Index", "PartitionNumber", "Partition", "IsClusteredString", "Clustered", "PolicyName", "Policy", "DetectedOnLocal", "Detected On");
             Grid = toDoView;
+            CoreGlobals.CentralJobManager.JobCompleted += CentralJobManager_JobCompleted;
+        }
+
+        /// <summary>A finished job may have done an item's recommended action: the list is read again.</summary>
+        private void CentralJobManager_JobCompleted(object sender, JobCompletedEventArgs e)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new EventHandler<JobCompletedEventArgs>(CentralJobManager_JobCompleted), sender, e);
+                return;
+            }
+            Fill();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            CoreGlobals.CentralJobManager.JobCompleted -= CentralJobManager_JobCompleted;
+            base.Dispose(disposing);
         }
 
         public override void InitializeForRepository()

@@ -36,7 +36,7 @@ namespace SelneNia.UI.Screens.ModalDlgs.Options.Dialogs
             _sql = new RadioButton { Text = "SQL Server authentication", Location = new Point(12, 38), Width = 300 };
             _login = new TextBox { Location = new Point(110, 68), Width = 210, Text = target.LoginName ?? "" };
             _password = new TextBox { Location = new Point(110, 98), Width = 210, UseSystemPasswordChar = true, Text = target.Password ?? "" };
-            var save = new Button { Text = "Save", Location = new Point(172, 140), DialogResult = DialogResult.OK };
+            var save = new Button { Text = "Save", Location = new Point(172, 140) };
             var cancel = new Button { Text = "Cancel", Location = new Point(254, 140), DialogResult = DialogResult.Cancel };
             _sql.CheckedChanged += (s, e) => _login.Enabled = _password.Enabled = _sql.Checked;
             _windows.Checked = target.IsWindowsAuthentication();
@@ -55,7 +55,6 @@ namespace SelneNia.UI.Screens.ModalDlgs.Options.Dialogs
             if (_sql.Checked && _login.Text.Trim().Length == 0)
             {
                 MessageBox.Show(this, "Enter the SQL Server login name.", Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                DialogResult = DialogResult.None;
                 return;
             }
             newOptionData = new SDTIRecord();
@@ -64,6 +63,7 @@ namespace SelneNia.UI.Screens.ModalDlgs.Options.Dialogs
             newOptionData.LoginName = _sql.Checked ? _login.Text.Trim() : "";
             newOptionData.Password = _sql.Checked ? _password.Text : "";
             actionSaveOptions = true;
+            DialogResult = DialogResult.OK;
         }
     }
 }

@@ -1,0 +1,6 @@
+using System.Security.Cryptography;
+
+namespace SelneNiaCore.DAL
+{
+    public delegate int GetIdBlockFunction(uint size, string connString);
+}
