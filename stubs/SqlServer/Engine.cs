@@ -532,6 +532,11 @@ namespace SqlServerStandIn
                 case DropViewStatement dv: foreach (var o in dv.Objects) DropObject(o, "V", dv.IsIfExists); return Flow.Next;
                 case DbccStatement db: Dbcc(db); return Flow.Next;
                 case ReconfigureStatement: return Flow.Next;
+                case CreateLoginStatement { Source: PasswordCreateLoginSource pw } cl:
+                    if (S.SqlLogins.ContainsKey(cl.Name.Value)) throw new SqlError(15025, $"The server principal '{cl.Name.Value}' already exists.");
+                    S.SqlLogins[cl.Name.Value] = pw.Password.Value; return Flow.Next;
+                case AlterServerRoleStatement { Action: AddMemberAlterRoleAction add } ar: S.SetSrvRole(add.Member.Value, ar.Name.Value, true); return Flow.Next;
+                case AlterServerRoleStatement { Action: DropMemberAlterRoleAction drop } ar: S.SetSrvRole(drop.Member.Value, ar.Name.Value, false); return Flow.Next;
                 case SetTransactionIsolationLevelStatement: case SetIdentityInsertStatement:
                 case SetCommandStatement: case SetRowCountStatement: case SetErrorLevelStatement: case SetStatisticsStatement:
                 case SetOnOffStatement: case CheckpointStatement: case GrantStatement: case DenyStatement: case RevokeStatement:

@@ -18,6 +18,8 @@ namespace SqlServerStandIn
         public string Name = Environment.MachineName.ToUpperInvariant();
         public readonly Dictionary<string, string> SqlLogins = new(StringComparer.OrdinalIgnoreCase);
         public List<(string domain, string user)> NtlmUsers = new();
+        /// <summary>Server roles per login: the logins given at start are sysadmin; ALTER SERVER ROLE adds and drops members.</summary>
+        public readonly Dictionary<string, HashSet<string>> ServerRoles = new(StringComparer.OrdinalIgnoreCase);
         public readonly object ExecLock = new();
         public readonly ConcurrentDictionary<TdsConnection, Session> Sessions = new();
         public readonly DateTime StartTime = DateTime.Now;
@@ -29,6 +31,14 @@ namespace SqlServerStandIn
         public const string ProductVersion = "10.0.2531.0";
 
         public bool CheckSqlLogin(string user, string password) => SqlLogins.TryGetValue(user ?? "", out var pw) && pw == password;
+
+        public bool IsSrvRoleMember(string login, string role) => role.Equals("public", StringComparison.OrdinalIgnoreCase) || ServerRoles.TryGetValue(login ?? "", out var r) && r.Contains(role);
+
+        public void SetSrvRole(string login, string role, bool member)
+        {
+            if (!ServerRoles.TryGetValue(login, out var r)) ServerRoles[login] = r = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            if (member) r.Add(role); else r.Remove(role);
+        }
 
         public string DbPath(string name) => Path.Combine(DataDir, name + ".sqlite");
 
@@ -133,11 +143,12 @@ namespace SqlServerStandIn
                         return 2;
                 }
             }
-            if (user != null) server.SqlLogins[user] = password ?? "";
+            if (user != null) { server.SqlLogins[user] = password ?? ""; server.SetSrvRole(user, "sysadmin", true); }
             string ntlmFile = Environment.GetEnvironmentVariable("NTLM_USER_FILE");
             if (string.IsNullOrEmpty(ntlmFile)) ntlmFile = Path.Combine(AppContext.BaseDirectory, "ntlm_users");
             if (!File.Exists(ntlmFile)) ntlmFile = Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location) ?? ".", "..", "..", "..", "ntlm_users");
             server.NtlmUsers = NtlmAcceptor.LoadUsers(ntlmFile);
+            foreach (var u in server.NtlmUsers) server.SetSrvRole(u.domain == "" ? u.user : u.domain + "\\" + u.user, "sysadmin", true);
             server.Init();
             foreach (var f in scripts)
             {

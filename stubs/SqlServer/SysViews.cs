@@ -631,10 +631,10 @@ namespace SqlServerStandIn
             Fn("tsql_suser_id", a => 1L);
             Fn("tsql_host_name", a => Host);
             Fn("tsql_app_name", a => App);
-            Fn("tsql_is_srvrolemember", a => a[0] == null ? null : Convert.ToString(a[0]).ToLowerInvariant() is "sysadmin" or "serveradmin" or "securityadmin" or "processadmin" or "setupadmin" or "bulkadmin" or "diskadmin" or "dbcreator" or "public" ? 1L : null);
-            Fn("tsql_is_member", a => 1L);
+            Fn("tsql_is_srvrolemember", a => a[0] == null ? null : Convert.ToString(a[0]).ToLowerInvariant() is "sysadmin" or "serveradmin" or "securityadmin" or "processadmin" or "setupadmin" or "bulkadmin" or "diskadmin" or "dbcreator" or "public" ? S.IsSrvRoleMember(a.Length > 1 && a[1] != null ? Convert.ToString(a[1]) : Login, Convert.ToString(a[0])) ? 1L : 0L : null);
+            Fn("tsql_is_member", a => a[0] == null ? null : Convert.ToString(a[0]).ToLowerInvariant() switch { "public" => 1L, "db_owner" => S.IsSrvRoleMember(Login, "sysadmin") ? 1L : 0L, _ => 0L });
             Fn("tsql_has_dbaccess", a => a[0] != null && S.CanonicalDbName(Convert.ToString(a[0])) != null ? 1L : null);
-            Fn("tsql_has_perms_by_name", a => 1L);
+            Fn("tsql_has_perms_by_name", a => S.IsSrvRoleMember(Login, "sysadmin") ? 1L : 0L);
             Fn("tsql_serverproperty", a => Convert.ToString(a[0]).ToLowerInvariant() switch
             {
                 "productversion" => Server.ProductVersion, "productlevel" => "SP2", "edition" => "Developer Edition (64-bit)", "engineedition" => 3L,
