@@ -415,14 +415,14 @@ namespace SqlServerStandIn
 
         // ---------------------------------------------------------------- catalog schema
 
-        public static string CreateCatalogSql(int dbid) => $@"
-            PRAGMA journal_mode=WAL;
-            CREATE TABLE IF NOT EXISTS __objects(object_id INTEGER PRIMARY KEY AUTOINCREMENT, name NVARCHAR(128) COLLATE NOCASE, schema_id INT, type CHAR(2),
+        public static string CreateCatalogSql(int dbid, string schema = "main") => $@"
+            PRAGMA {schema}.journal_mode=WAL;
+            CREATE TABLE IF NOT EXISTS {schema}.__objects(object_id INTEGER PRIMARY KEY AUTOINCREMENT, name NVARCHAR(128) COLLATE NOCASE, schema_id INT, type CHAR(2),
                 parent_object_id INT, create_date DATETIME, modify_date DATETIME, definition NVARCHAR(-1), identity_col NVARCHAR(128));
-            INSERT INTO sqlite_sequence(name, seq) SELECT '__objects', {dbid * 16777216 + 1000} WHERE NOT EXISTS (SELECT 1 FROM sqlite_sequence WHERE name='__objects');
-            CREATE TABLE IF NOT EXISTS __indexes(object_id INT, index_id INT, name NVARCHAR(128) COLLATE NOCASE, type TINYINT, is_unique BIT, is_primary_key BIT,
+            INSERT INTO {schema}.sqlite_sequence(name, seq) SELECT '__objects', {dbid * 16777216 + 1000} WHERE NOT EXISTS (SELECT 1 FROM {schema}.sqlite_sequence WHERE name='__objects');
+            CREATE TABLE IF NOT EXISTS {schema}.__indexes(object_id INT, index_id INT, name NVARCHAR(128) COLLATE NOCASE, type TINYINT, is_unique BIT, is_primary_key BIT,
                 fill_factor TINYINT, is_padded BIT, columns NVARCHAR(4000), sqlite_name NVARCHAR(256), stats_date DATETIME, PRIMARY KEY(object_id, index_id));
-            CREATE TABLE IF NOT EXISTS __frag(object_id INT, index_id INT, data VARBINARY(-1), PRIMARY KEY(object_id, index_id));";
+            CREATE TABLE IF NOT EXISTS {schema}.__frag(object_id INT, index_id INT, data VARBINARY(-1), PRIMARY KEY(object_id, index_id));";
 
         public const string MsdbSql = @"
             CREATE TABLE dbo.sysjobs(job_id UNIQUEIDENTIFIER PRIMARY KEY, name SYSNAME NOT NULL, enabled TINYINT NOT NULL DEFAULT 1, description NVARCHAR(512), date_created DATETIME DEFAULT GETDATE(), date_modified DATETIME DEFAULT GETDATE());

@@ -56,6 +56,7 @@ namespace SqlServerStandIn
             Db.Open();
             Run("PRAGMA busy_timeout=10000;");
             RegisterFunctions();
+            Run(CreateCatalogSql(2, "temp"));
             foreach (var d in S.Databases()) Attach(d.name);
             F = new Frame { Db = "master" };
         }

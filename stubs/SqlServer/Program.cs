@@ -113,6 +113,13 @@ namespace SqlServerStandIn
                     CREATE TABLE __config(name NVARCHAR(128) COLLATE NOCASE PRIMARY KEY, value INT);";
                 cmd.ExecuteNonQuery();
             }
+            if (!File.Exists(DbPath("model")))
+            {
+                using var c = Open("model");
+                using var cmd = c.CreateCommand();
+                cmd.CommandText = Session.CreateCatalogSql(3);
+                cmd.ExecuteNonQuery();
+            }
             if (!DatabaseExists("msdb"))
             {
                 CreateDatabase("msdb");
