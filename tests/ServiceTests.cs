@@ -72,6 +72,26 @@ namespace SelneNia.Tests
             Assert.False(ServiceEngine.CheckLicense(false));
         }
 
+        [Fact]
+        public void PrivilegeCheckRefusesALoginThatIsNotSysadmin()
+        {
+            Assert.True(Sql.Validation.CheckSQLPrivileges());
+            string login = "[" + ((string)Repo.Scalar("master", "SELECT SUSER_SNAME()")).Replace("]", "]]") + "]";
+            using (SqlConnection sa = new SqlConnection("Data Source=" + Repo.Instance + ";User ID=sa;Password=Sa#12345;Initial Catalog=master"))
+            {
+                sa.Open();
+                new SqlCommand("ALTER SERVER ROLE sysadmin DROP MEMBER " + login, sa).ExecuteNonQuery();
+                try
+                {
+                    Assert.False(Sql.Validation.CheckSQLPrivileges());
+                }
+                finally
+                {
+                    new SqlCommand("ALTER SERVER ROLE sysadmin ADD MEMBER " + login, sa).ExecuteNonQuery();
+                }
+            }
+        }
+
         private static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
