@@ -61,7 +61,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
         {
             NumericUpDown number = Place(parent, new NumericUpDown { Maximum = max, Value = Math.Max(0, Math.Min(max, value)) }, x, y, 70);
             number.ValueChanged += delegate { changed(number.Value); OnPageChanged(); };
-            // Mono leaves typed text unparsed when the box loses focus: the typed number becomes the value here.
+            // Mono does not take a number typed right after one it parsed (a single keystroke) into Value: the typed number becomes the value here.
             number.Validating += delegate { decimal typed; if (decimal.TryParse(number.Text, out typed)) number.Value = Math.Max(number.Minimum, Math.Min(number.Maximum, typed)); };
             return number;
         }

@@ -743,8 +743,10 @@ internal class WizardDialog : BaseForm, IDispatchCommandTarget<string>
             Cursor = Cursors.WaitCursor;
 
             // Lets pending window messages, such as the cursor change just made, be processed
-            // before validation starts.
-            System.Windows.Forms.Application.DoEvents();
+            // before validation starts; not while a mouse button is down: a click whose press moved the
+            // focus out of an edited box (validation, PageChanged, QueryStatus) would lose its release.
+            if (MouseButtons == MouseButtons.None)
+                System.Windows.Forms.Application.DoEvents();
 
             Collection<ValidationMessage> errorMessages;
             Collection<ValidationMessage> warningMessages;
