@@ -1,6 +1,7 @@
 /*
  * Window helpers shared by the console's forms and controls: the control styles every form and control starts with,
- * freezing a window's layout and painting during a bulk update, and the mouse-hover request of the tiles.
+ * freezing a window's layout and painting during a bulk update, a number box's typed number, and the mouse-hover
+ * request of the tiles.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -26,6 +27,14 @@ namespace SelneNia.Core.Util
             if (c == null) return;
             c.ResumeLayout(true);
             c.Invalidate(true);
+        }
+
+        /// <summary>Makes the typed number the box's Value: Mono does not take a number typed right after one it
+        /// parsed (a single keystroke) into Value.</summary>
+        public static void TakeTypedNumber(NumericUpDown number)
+        {
+            decimal typed;
+            if (decimal.TryParse(number.Text, out typed)) number.Value = Math.Max(number.Minimum, Math.Min(number.Maximum, typed));
         }
     }
 

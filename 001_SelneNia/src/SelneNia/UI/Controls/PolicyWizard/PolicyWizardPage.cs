@@ -8,6 +8,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Melretro.SQLsafe.Application.ManagementConsole.Wizards.WizardPages;
+using SelneNia.Core.Util;
 using SelneNiaCore;
 using Action = System.Action;
 
@@ -61,8 +62,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
         {
             NumericUpDown number = Place(parent, new NumericUpDown { Maximum = max, Value = Math.Max(0, Math.Min(max, value)) }, x, y, 70);
             number.ValueChanged += delegate { changed(number.Value); OnPageChanged(); };
-            // Mono does not take a number typed right after one it parsed (a single keystroke) into Value: the typed number becomes the value here.
-            number.Validating += delegate { decimal typed; if (decimal.TryParse(number.Text, out typed)) number.Value = Math.Max(number.Minimum, Math.Min(number.Maximum, typed)); };
+            number.Validating += delegate { Windowing.TakeTypedNumber(number); };
             return number;
         }
 

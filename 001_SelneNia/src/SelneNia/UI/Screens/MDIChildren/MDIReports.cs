@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using BBS.TracerX;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
+using SelneNia.Core.Util;
 using SelneNia.UI.Controls;
 using SelneNia.UI.Screens.BaseForms;
 using SelneNiaCore;
@@ -113,9 +114,7 @@ namespace SelneNia.UI.Screens.MDIChildren
             r.Filter.TableName = table.Text.Trim();
             r.Filter.StartingDate = from.Value.ToUniversalTime();
             r.Filter.EndingDate = to.Value.ToUniversalTime();
-            // Mono does not take a number typed right after one it parsed (a single keystroke) into Value: the typed text is the minimum.
-            decimal typed;
-            if (decimal.TryParse(minPages.Text, out typed)) minPages.Value = Math.Max(minPages.Minimum, Math.Min(minPages.Maximum, typed));
+            Windowing.TakeTypedNumber(minPages);
             r.Filter.MinPageCount = (int)minPages.Value;
             r.Filter.IsClustered = clustered.Checked;
             try
