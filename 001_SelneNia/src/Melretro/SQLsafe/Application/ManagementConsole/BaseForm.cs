@@ -1,7 +1,7 @@
 /*
  * Serves as the base window for wizard-style forms and keeps a static stack of loaded BaseForm
  * instances, so ActiveForm can return the newest one still open. OnLoad pushes the form after the
- * base load handling, and OnClosed pops the top entry before the base close handling. Every access
+ * base load handling, and OnClosed removes the closing form before the base close handling. Every access
  * to the stack locks the same object. Subclasses get a dispatch controller preset to the shared
  * default instance and a resource manager they must set themselves. They also get helpers that
  * show an information or error message through MessageDialog, with the type name as the title.
@@ -26,8 +26,8 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
     {
         /// <summary>
         /// Static, and therefore one stack for all BaseForm subclasses together; BaseMessageForm
-        /// keeps its own. Pop always removes the top entry, so the top is the newest open form only
-        /// while forms close in the reverse order of loading.
+        /// keeps its own. A closing form is removed wherever it sits, so the top stays the newest
+        /// open form whatever order forms close in.
         /// </summary>
         private static readonly Stack<BaseForm> windowStack = new Stack<BaseForm>();
 
@@ -146,9 +146,22 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
             lock (((ICollection)windowStack).SyncRoot)
             {
                 // The check keeps Pop from throwing InvalidOperationException on an empty stack.
-                if (windowStack.Count > 0)
+                if (windowStack.Count > 0 && windowStack.Peek() == this)
                 {
                     windowStack.Pop();
+                }
+                else if (windowStack.Contains(this))
+                {
+                    // ToArray lists the top first, so push back from the bottom to keep the order.
+                    BaseForm[] forms = windowStack.ToArray();
+                    windowStack.Clear();
+                    for (int i = forms.Length - 1; i >= 0; i--)
+                    {
+                        if (forms[i] != this)
+                        {
+                            windowStack.Push(forms[i]);
+                        }
+                    }
                 }
             }
 
