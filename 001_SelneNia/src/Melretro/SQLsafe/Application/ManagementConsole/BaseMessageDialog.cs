@@ -131,7 +131,7 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
         private void button1_Click(object sender, EventArgs e)
         {
             // button1 is the leftmost button, at x 155; UpdateMessageBox shows it only for
-            // YesNoCancel, where it reads Yes.
+            // AbortRetryIgnore and YesNoCancel, where it reads Abort or Yes.
             switch (Buttons)
             {
                 case MessageBoxButtons.AbortRetryIgnore:
@@ -240,6 +240,12 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
             switch (Buttons)
             {
                 case MessageBoxButtons.AbortRetryIgnore:
+                    button1.Visible = true;
+                    button2.Visible = true;
+                    button3.Visible = true;
+                    button1.Text = "Abort";
+                    button2.Text = "Retry";
+                    button3.Text = "Ignore";
                     break;
                 case MessageBoxButtons.OK:
                     button1.Visible = false;
@@ -274,7 +280,7 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
                     button3.Text = "No";
                     break;
                 case MessageBoxButtons.YesNoCancel:
-                    // The only set that shows button1, giving Yes, No and Cancel from left to
+                    // Shows button1 as well, giving Yes, No and Cancel from left to
                     // right.
                     button1.Visible = true;
                     button2.Visible = true;
