@@ -259,7 +259,7 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
                 // written.
                 writer.WriteLine("\t\t<div>{0}</div>", caption);
                 writer.WriteLine("\t\t<br />More Information:");
-                writer.WriteLine("\t\t<div style=\"margin-top:10px;margin-left:10px;\">{0}</div>", e.Message);
+                writer.WriteLine("\t\t<div style=\"margin-top:10px;margin-left:10px;\">{0}</div>", System.Net.WebUtility.HtmlEncode(e.Message));
                 writer.WriteLine("\n\t</body>");
                 writer.WriteLine("</html>");
                 writer.Flush();
