@@ -106,7 +106,7 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
 
         private int hoverIndex = -1;
 
-        private readonly List<SelectionItem> items = new List<SelectionItem>();
+        private readonly ItemList items;
         public IList<SelectionItem> Items
         {
             get
@@ -175,6 +175,7 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
         /// </summary>
         public SelectionTabControl()
         {
+            items = new ItemList(this);
             InitializeComponent();
             // Double-buffered user painting avoids flicker on frequent repaints; ResizeRedraw is
             // needed because the layout depends on the client width and height.
@@ -361,7 +362,7 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
         /// <summary>
         /// The hit test uses only pointer Y and picks the first enabled item whose span includes
         /// it, counting both edges. Gaps and disabled tabs give -1. The control repaints only when
-        /// the hovered index changes to a tab other than the selected one.
+        /// the hovered index changes.
         /// </summary>
         private void SQLsafeSelectionStack_MouseMove(object sender, MouseEventArgs e)
         {
@@ -376,7 +377,7 @@ namespace Melretro.SQLsafe.Application.ManagementConsole
                 break;
             }
 
-            if (before != hoverIndex && hoverIndex != selectedIndex)
+            if (before != hoverIndex)
                 Invalidate();
 
         }
