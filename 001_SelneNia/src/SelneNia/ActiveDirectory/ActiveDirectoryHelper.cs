@@ -83,16 +83,19 @@ namespace SelneNia.ActiveDirectory {
 
         private static void LoadEmailList() {
             try {
-                DirectoryEntry entry = new DirectoryEntry("LDAP://" + Environment.UserDomainName);
-                DirectorySearcher dSearch = new DirectorySearcher(entry);
+                using (DirectoryEntry entry = new DirectoryEntry("LDAP://" + Environment.UserDomainName))
+                using (DirectorySearcher dSearch = new DirectorySearcher(entry)) {
 
-                // The filter matches only person user objects that have a mail attribute, and only
-                // the first mail value of each is kept.
-                dSearch.Filter = " (&(objectClass=user)(objectCategory=person)(mail=*)) ";
+                    // The filter matches only person user objects that have a mail attribute, and only
+                    // the first mail value of each is kept.
+                    dSearch.Filter = " (&(objectClass=user)(objectCategory=person)(mail=*)) ";
 
-                foreach (SearchResult sResultSet in dSearch.FindAll()) {
-                    if (sResultSet.Properties.Contains("mail")) {
-                        _emaillist.Add(sResultSet.Properties["mail"][0].ToString());
+                    using (SearchResultCollection sResults = dSearch.FindAll()) {
+                        foreach (SearchResult sResultSet in sResults) {
+                            if (sResultSet.Properties.Contains("mail")) {
+                                _emaillist.Add(sResultSet.Properties["mail"][0].ToString());
+                            }
+                        }
                     }
                 }
             }
