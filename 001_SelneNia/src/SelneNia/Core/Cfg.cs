@@ -214,7 +214,7 @@ namespace SelneNia.Core {
         public static void SaveRegistry() {
             try {
                 using (logX.DebugCall()) {
-                    RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Melretro\\SelneNia\\ManagementConsole");
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Melretro\\SelneNia\\ManagementConsole"))
                     // Walks every Key and writes the current value, or the default if none is held
                     // yet, under the enum member's name. SetValue stores ints as DWORD and other
                     // values through their string form.
@@ -238,8 +238,7 @@ namespace SelneNia.Core {
             try {
                 using (logX.DebugCall()) {
                     logX.Verbose("Opening registry");
-                    RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Melretro\\SelneNia\\ManagementConsole");
-
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Melretro\\SelneNia\\ManagementConsole"))
                     // Only values whose names match a Key member are loaded, and others in the key
                     // are ignored. Values are kept as read, not converted to the default's type.
                     foreach (string sSetting in key.GetValueNames()) {
