@@ -86,15 +86,14 @@ namespace SelneNia.Core
         cache.Add(managerType, new Dictionary<string, Image>());
     }
 
-    static readonly Dictionary<int, Font> Fonts = new Dictionary<int, Font>();
-    private static readonly bool checkedForSerif = false;
+    static readonly Dictionary<string, Font> Fonts = new Dictionary<string, Font>();
     private static Font cachedSerifFont = null;
 
     public static Font CacheMSSerif
     {
       get
       {
-        if (!checkedForSerif || cachedSerifFont == null)
+        if (cachedSerifFont == null)
           cachedSerifFont = new Font("MS Sans Serif", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
         
         return cachedSerifFont;
@@ -103,16 +102,16 @@ namespace SelneNia.Core
 
     public static Font GetFont(string family, float size, FontStyle style)
     {
-      // The key joins family, size and style value, so Arial at 9 in Bold (1) becomes "Arial91";
-      // its hash indexes the cache.
-      string f = string.Format("{0}{1}{2}", family, size, (int) style);
+      // The key joins family, size and style value, so Arial at 9 in Bold (1) becomes "Arial|9|1";
+      // the key itself indexes the cache.
+      string f = string.Format("{0}|{1}|{2}", family, size, (int) style);
 
-      if (Fonts.ContainsKey(f.GetHashCode())) return Fonts[f.GetHashCode()];
+      if (Fonts.ContainsKey(f)) return Fonts[f];
 
       Font newFont = new Font(family, size, style);
 
       // Returned fonts are shared from the cache and must not be disposed by callers.
-      Fonts.Add(f.GetHashCode(), newFont);
+      Fonts.Add(f, newFont);
 
       return newFont;
     }
