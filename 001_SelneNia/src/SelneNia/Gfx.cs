@@ -63,11 +63,12 @@ namespace SelneNia
 				if (isInherited) width += 16;
 
 				Bitmap overlay = new Bitmap(width, 16);
-				Graphics g = Graphics.FromImage(overlay);
-
-				g.DrawImage(existing, 0, 0);
-				if (isAutomated) g.DrawImage(auto, 16, 0);
-				if (isInherited) g.DrawImage(inhr, isAutomated ? 32: 16, 0);
+				using (Graphics g = Graphics.FromImage(overlay))
+				{
+					g.DrawImage(existing, 0, 0);
+					if (isAutomated) g.DrawImage(auto, 16, 0);
+					if (isInherited) g.DrawImage(inhr, isAutomated ? 32: 16, 0);
+				}
 
 				return overlay;
 			}
