@@ -39,7 +39,6 @@ namespace SelneNia.UI.Controls
             set
             {
                 box.Checked = value;
-                OnCheckedChanged(System.EventArgs.Empty);
             }
         }
 
