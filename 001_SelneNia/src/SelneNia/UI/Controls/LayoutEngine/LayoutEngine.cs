@@ -130,6 +130,11 @@ namespace SelneNia.UI.Controls.LayoutEngine
 			BindControl(e.Control);
 		}
 
+		private void ControlsRemovedFromContainer(object sender, ControlEventArgs e)
+		{
+			UnbindControl(e.Control);
+		}
+
 		/// <summary><para>Creates the container properties.</para></summary>
 		/// <returns><para>The <see cref='LayoutEngine.ContainerProperties'/> which were created.</para></returns>
 		/// <param name='container'><para>The container to create the properties for.</para></param>
@@ -212,7 +217,7 @@ namespace SelneNia.UI.Controls.LayoutEngine
 		protected virtual void OnBindContainer(Control container)
 		{
 			container.ControlAdded += new ControlEventHandler(ControlsAddedToContainer);
-			container.ControlRemoved += new ControlEventHandler(ControlsAddedToContainer);
+			container.ControlRemoved += new ControlEventHandler(ControlsRemovedFromContainer);
 
 			// Existing children are bound right away, since ControlAdded only reports controls
 			// added after this point.
@@ -248,7 +253,7 @@ namespace SelneNia.UI.Controls.LayoutEngine
 			// Mirrors OnBindContainer; the base class keeps no per-child state, so unbinding a
 			// child only calls the OnUnbindControl hook.
 			container.ControlAdded -= new ControlEventHandler(ControlsAddedToContainer);
-			container.ControlRemoved -= new ControlEventHandler(ControlsAddedToContainer);
+			container.ControlRemoved -= new ControlEventHandler(ControlsRemovedFromContainer);
 
 			foreach (Control control in container.Controls)
 				UnbindControl(control);
