@@ -58,6 +58,7 @@ namespace SelneNia.UI.Controls
             this.picBlue.Size = new System.Drawing.Size(370, 64);
             this.picBlue.TabIndex = 2;
             this.picBlue.TabStop = false;
+            this.picBlue.Visible = false;
             // 
             // picSilver
             // 
@@ -67,6 +68,7 @@ namespace SelneNia.UI.Controls
             this.picSilver.Size = new System.Drawing.Size(320, 64);
             this.picSilver.TabIndex = 3;
             this.picSilver.TabStop = false;
+            this.picSilver.Visible = false;
             // 
             // picBlack
             // 
@@ -76,6 +78,7 @@ namespace SelneNia.UI.Controls
             this.picBlack.Size = new System.Drawing.Size(370, 64);
             this.picBlack.TabIndex = 4;
             this.picBlack.TabStop = false;
+            this.picBlack.Visible = false;
             // 
             // Office2007Header
             // 
