@@ -33,6 +33,7 @@ namespace SelneNia.UI.Controls
             // The background is set once before subscribing, so the header is correct before any
             // broadcast arrives.
             Evt.OptionStateChange_Broadcast += new Evt.OptionStateChange(Evt_OptionsChanged_Received);
+            Disposed += delegate { Evt.OptionStateChange_Broadcast -= new Evt.OptionStateChange(Evt_OptionsChanged_Received); };
         }
 
         private void Evt_OptionsChanged_Received(object sender, Key option)
