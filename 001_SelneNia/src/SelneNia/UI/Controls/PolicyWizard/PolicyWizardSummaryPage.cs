@@ -72,7 +72,7 @@ namespace SelneNia.UI.Controls.PolicyWizard
                 e.CriticalMessages.Add(new ValidationMessage("Must provide policy name.",
                                                              txtName));
 
-            if (_policy.Name.Length > 256)
+            else if (_policy.Name.Length > 256)
                 e.CriticalMessages.Add(new ValidationMessage("Policy name must be less than 256 characters.", txtName));
 
             if (!String.IsNullOrEmpty(_policy.Description))
