@@ -124,8 +124,8 @@ namespace SelneNia.UI.Controls
         internal bool ContainsSdtiRecord(SDTIRecord sdtiRecord)
         {
             // Matches by Id rather than by reference and stops at the first hit; the loop walks
-            // the tree's Nodes collection.
-            foreach (SdtiTreeNodeNew node in Nodes)
+            // every node in the tree, at any depth.
+            foreach (SdtiTreeNodeNew node in AllSdtiNodes(Nodes))
                 // make sure it isn't the hidden root node
                 if (node.SDTIObject != null)
                     if (sdtiRecord.Id == node.SDTIObject.Id)
@@ -139,12 +139,22 @@ namespace SelneNia.UI.Controls
         {
             // Same search as ContainsSdtiRecord, but it returns the first node whose record Id
             // matches, or null.
-            foreach (SdtiTreeNodeNew node in Nodes)
+            foreach (SdtiTreeNodeNew node in AllSdtiNodes(Nodes))
                 // make sure it isn't the hidden root node
                 if (node.SDTIObject != null)
                     if (sdtiRecord.Id == node.SDTIObject.Id)
                         return node;
             return null;
+        }
+
+        private System.Collections.Generic.IEnumerable<SdtiTreeNodeNew> AllSdtiNodes(TreeListNodes nodes)
+        {
+            foreach (SdtiTreeNodeNew node in nodes)
+            {
+                yield return node;
+                foreach (SdtiTreeNodeNew child in AllSdtiNodes(node.Nodes))
+                    yield return child;
+            }
         }
     }
 
