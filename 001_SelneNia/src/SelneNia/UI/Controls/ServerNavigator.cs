@@ -1248,7 +1248,13 @@ namespace SelneNia.UI.Controls
 
 				progressWindow = new ServerProgress();
 				progressWindow.DeleteText(sdtiRecord.GetTypeString(false), sdtiRecord.Name);
-				progressWindow.ShowDialog(this);
+				var delResult = progressWindow.ShowDialog(this);
+				progressWindow.Dispose();
+
+				if (delResult == DialogResult.Abort)
+				{
+					return;
+				}
 
 				TreeListNode sendthisnode = null;
 
@@ -1403,8 +1409,8 @@ namespace SelneNia.UI.Controls
 
 		/// <summary>
 		/// Removes the policy links for the object first, then the registered object at its level.
-		/// The casts require the record to be the matching subclass. Exceptions are only logged, so
-		/// the completion handler treats every delete as a success.
+		/// The casts require the record to be the matching subclass. Exceptions are logged and
+		/// passed back through e.Result, so the completion handler can report the failure.
 		/// </summary>
 		private void WorkerDelThread_DoWork(object sender, DoWorkEventArgs e)
 		{
@@ -1435,6 +1441,7 @@ namespace SelneNia.UI.Controls
 			catch (System.Exception ex)
 			{
 				logX.Error("Error removing SDTI object", ex);
+				e.Result = ex;
 			}
 		}
 
@@ -1444,7 +1451,7 @@ namespace SelneNia.UI.Controls
 		private void WorkerDelThread_DoneWork(object sender, RunWorkerCompletedEventArgs e)
 		{
             RollupManager.Instance.RequestRollup();
-            CloseDialog(false);
+            CloseDialog(e.Result is Exception);
 		}
 
 		/// <summary>
@@ -1464,6 +1471,7 @@ namespace SelneNia.UI.Controls
 			progressWindow.AutoDiscoverText(sdtiRecord.Name);
 
 			var ret = progressWindow.ShowDialog(this); // modal waiting
+			progressWindow.Dispose();
 
 			if (ret != DialogResult.Abort)
 			{
@@ -2176,6 +2184,7 @@ namespace SelneNia.UI.Controls
 			var ERASG = new AdjustFillFactor(selectedNodeRecord);
 			if (!(ERASG.HasErrors))
 				ERASG.ShowDialog();
+			ERASG.Dispose();
 		}
 
 	    protected override void Dispose(bool disposing)
