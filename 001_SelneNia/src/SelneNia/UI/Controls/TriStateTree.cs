@@ -412,10 +412,10 @@ namespace SelneNia.UI.Controls {
             // TVM_HITTEST returns the handle of the item under the point and sets flags; only a
             // hit on the state icon counts, so a click on the text or the expand button returns
             // null.
-            Int32 hitTest = SendMessage(this.Handle, TVM_HITTEST, 0, ref hitTestInfo);
+            SendMessage(this.Handle, TVM_HITTEST, 0, ref hitTestInfo);
 
             if ((hitTestInfo.flags & TVHT_ONITEMSTATEICON) != 0) {
-                return TreeNode.FromHandle(this, new IntPtr(hitTest));
+                return TreeNode.FromHandle(this, hitTestInfo.hItem);
             }
             else {
                 return null;
@@ -453,7 +453,8 @@ namespace SelneNia.UI.Controls {
         }
 
         protected override void OnBeforeCollapse(TreeViewCancelEventArgs e) {
-            this.fixBugWhenCollapsing = true;
+            if (e.Action == TreeViewAction.ByMouse)
+                this.fixBugWhenCollapsing = true;
             base.OnBeforeCollapse(e);
         }
         #endregion
