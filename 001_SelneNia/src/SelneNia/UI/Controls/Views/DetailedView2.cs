@@ -453,6 +453,11 @@ namespace SelneNia.UI.Controls.Views
         {
             if(disposing && (components != null))
                 components.Dispose();
+            if(disposing && (_imgChart != null))
+            {
+                _imgChart.Dispose();
+                _imgChart = null;
+            }
             base.Dispose(disposing);
         }
 
