@@ -228,6 +228,7 @@ namespace SelneNia.UI.Controls.Views
                 // Any other scheme keeps the border and background colours from the previous call
                 // or the static initialiser.
                 default:
+                    _brushTitleFont = new SolidBrush(Color.FromArgb(8, 55, 114));
                     break;
             }
 
@@ -378,14 +379,14 @@ namespace SelneNia.UI.Controls.Views
                 {
                     // From -1 this gives (0 % 16) + 1 = 1; the result always stays between 1 and
                     // 16.
-                    _analyzeIconFrame = (_analyzeIconFrame + 1) % 16 + 1;
+                    _analyzeIconFrame = Math.Max(_analyzeIconFrame, 0) % 16 + 1;
                     _iconAnalyze = GetAnalyzeImage();
                 }
                 else
                 {
                     // From -1 this gives (0 % 15) + 1 = 1; the result always stays between 1 and
                     // 15.
-                    _defragIconFrame = (_defragIconFrame + 1) % 15 + 1;
+                    _defragIconFrame = Math.Max(_defragIconFrame, 0) % 15 + 1;
                     _iconDefrag = GetDefragImage();
                 }
                 InvalidateSpinners(false);
@@ -572,8 +573,8 @@ namespace SelneNia.UI.Controls.Views
             {
                 c.AddRectangles(_rectStatusBars);
 
-                g.DrawPath(_penBorder, c);
                 g.FillRectangles(brushBackground, _rectStatusBars);
+                g.DrawPath(_penBorder, c);
 
                 // A ratio of 0.5 gives 9 pixels; the bar moves down by 18 - 9 = 9 to y 44, so it
                 // rises from the slot's bottom edge.
@@ -1127,6 +1128,10 @@ namespace SelneNia.UI.Controls.Views
             if (disposing && toolDefrag != null && _tipper != null)
             {
                 _tipper.SetSuperTooltip(toolDefrag, null);
+            }
+            if (disposing && _tipper != null)
+            {
+                _tipper.SetSuperTooltip(this, null);
             }
             base.Dispose(disposing);
         }
