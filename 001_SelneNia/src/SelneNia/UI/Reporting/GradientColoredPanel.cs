@@ -81,11 +81,15 @@ namespace SelneNia.UI.Reporting
             // Get the rectangle to work with
             Rectangle rc = new Rectangle(0, 0, Width, Height);
 
-            // Create the brush
-            LinearGradientBrush br = new LinearGradientBrush(rc, GradientStartColor, GradientEndColor, GradientFillMode);
-
-            // Fill up the brush
-            g.FillRectangle(br, rc);
+            if (rc.Width > 0 && rc.Height > 0)
+            {
+                // Create the brush
+                using (LinearGradientBrush br = new LinearGradientBrush(rc, GradientStartColor, GradientEndColor, GradientFillMode))
+                {
+                    // Fill up the brush
+                    g.FillRectangle(br, rc);
+                }
+            }
             // The gradient is drawn first and base.OnPaint then raises the Paint event, so
             // handlers attached to Paint draw over the gradient.
             base.OnPaint(e);
