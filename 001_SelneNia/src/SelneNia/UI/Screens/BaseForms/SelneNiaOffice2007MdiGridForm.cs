@@ -109,11 +109,13 @@ namespace SelneNia.UI.Screens.BaseForms
                 // to start is caught and reported in a message box instead of propagating.
                 try
                 {
-                    Process process = new Process();
-                    process.StartInfo.FileName = fileName;
-                    process.StartInfo.Verb = "Open";
-                    process.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
-                    process.Start();
+                    using (Process process = new Process())
+                    {
+                        process.StartInfo.FileName = fileName;
+                        process.StartInfo.Verb = "Open";
+                        process.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
+                        process.Start();
+                    }
                 }
                 catch
                 {
@@ -126,6 +128,8 @@ namespace SelneNia.UI.Screens.BaseForms
         {
             // The cast yields null when the provider does not produce a GridViewExportLink. The
             // export is then skipped without a message, but the provider is still disposed below.
+            try
+            {
             GridViewExportLink link = grid.CreateExportLink(provider) as GridViewExportLink;
             if (link != null)
             {
@@ -142,7 +146,11 @@ namespace SelneNia.UI.Screens.BaseForms
                 link.ExportTo(true);
                 link.Progress -= new ProgressEventHandler(Export_Progress);
             }
-            provider.Dispose();
+            }
+            finally
+            {
+                provider.Dispose();
+            }
         }
 
        
