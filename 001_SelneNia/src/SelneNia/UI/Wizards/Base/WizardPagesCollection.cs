@@ -50,6 +50,7 @@ namespace SelneNia.UI.Wizards.Base
         public void Insert(int index, WizardPage value)
         {
             List.Insert(index, value);
+            value.Parent = owner;
         }
 
         public void Remove(WizardPage value)
