@@ -44,6 +44,7 @@ namespace SelneNiaCore.Alerting
          catch ( Exception ex )
          {
             logX.Error( String.Format( "Generate Email Failed: {0}\n{1}\n{2}", ex.Message, ex.StackTrace, ex.Source ) );
+            return "No Email Sent";
          }
          return sb.ToString( );
       }
@@ -66,6 +67,7 @@ namespace SelneNiaCore.Alerting
          catch ( Exception ex )
          {
             logX.Error( String.Format( "Write to Event Log Failed: {0}\n{1}\n{2}", ex.Message, ex.StackTrace, ex.Source ) );
+            return "No Event Log Entry Added";
          }
 
          return "Event Log Entry Added";
