@@ -344,6 +344,14 @@ namespace SelneNiaCore
                   foreach ( TableContainer table in tables )
                      dbc.Tables.Add( table );
                }
+               else
+               {
+                  //	Tables could not be read, so keep the ones already in the repository
+                  foreach ( DatabaseContainer ldbc in localSDTI.Databases )
+                     if ( ldbc.Database.Name == dbc.Database.Name )
+                        foreach ( TableContainer table in ldbc.Tables )
+                           dbc.Tables.Add( table );
+               }
 
                foreach ( TableContainer tbc in dbc.Tables )
                {
