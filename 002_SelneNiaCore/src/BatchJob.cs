@@ -254,6 +254,7 @@ namespace SelneNiaCore
             catch (Exception ex)
             {
                 logX.Error("Unable to add batch log entry.  Job execution failed.", ex);                
+                return;
             }
 
             foreach (Action a in _actions)
