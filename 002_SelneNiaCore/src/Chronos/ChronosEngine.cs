@@ -202,8 +202,8 @@ namespace SelneNiaCore.Chronos
                         {
                             _scheduledPolicies.Clear();
                             _executingPolicies.Clear();
-                            Thread.Sleep(30000);
                         }
+                        Thread.Sleep(30000);
                     }
                 }
             }
@@ -311,7 +311,7 @@ namespace SelneNiaCore.Chronos
                     Policy p = _scheduledPolicies[0];
 
                     TimeSpan tillRun = p.NextAutoRun.Subtract(DateTime.UtcNow);
-                    int tillRunMilliseconds = Math.Max(0, (int)tillRun.TotalMilliseconds);
+                    int tillRunMilliseconds = (int)Math.Max(0, Math.Min(int.MaxValue, tillRun.TotalMilliseconds));
 
                     logX.VerboseFormat("Next job is {0}, scheduled to run in {1}", p.Name, tillRun);
 
@@ -414,6 +414,8 @@ namespace SelneNiaCore.Chronos
                                 //mark policy to be successful
                                 PolicyDal.UpdateSucess(nextPolicy);
 
+                                //calculate the next run time before returning it to the schedule
+                                nextPolicy.CalcRunTimeNext();
                                 _scheduledPolicies.Add(nextPolicy);
 
                                 //remove it from the executing policies
