@@ -220,6 +220,7 @@ namespace SelneNiaCore.Chronos
             {
                 try
                 {
+                    _timeExpired = true;
                     // Command executes synchronously, so if we are executing this timer we should not be waiting
                     // for the next command object to be created, but this just helps avoid some race conditions.        
                     if (_command != null)
@@ -278,6 +279,10 @@ namespace SelneNiaCore.Chronos
             catch (Exception dalex)
             {
                 logX.Error("Unable to add batch log entry.  Job execution failed.", dalex);
+                _success = false;
+                _results.Success = false;
+                _results.BatchFinish = DateTime.UtcNow;
+                return;
             }
 
             //
@@ -308,10 +313,18 @@ namespace SelneNiaCore.Chronos
             }
 
             // Run each job
+            try
+            {
             foreach (Action i in _actions)
             {
                 if (_cancelBatch != CancelBatch.No && break1)
                     break;
+
+                if (_timeExpired)
+                {
+                    _success = false;
+                    break;
+                }
 
                 RaiseActionStarted(new ActionStartedEventArgs(i));
 
@@ -372,12 +385,15 @@ namespace SelneNiaCore.Chronos
                     }
                 }
             } // foreach action
-
+            }
+            finally
+            {
             if (_policyOwner.IsForceStop && _forceStopTimer != null)
             {
                 _forceStopTimer.Change(-1, -1);			// cancel timer            
                 _forceStopTimer.Dispose();
                 _forceStopTimer = null;
+            }
             }
 
             // Write out the remaining result sets and reset the caches.
