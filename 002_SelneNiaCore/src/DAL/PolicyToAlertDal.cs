@@ -84,13 +84,13 @@ namespace SelneNiaCore.DAL
 		{
 			if (item == null) { throw new ArgumentNullException("item"); }
 
-			return string.Format("exec {0} {1},{2},{3},{4},'{5}'",
+			return string.Format("exec {0} {1},{2},{3},{4},{5}",
 				INSERT_PolicyToAlert,
 				item.idPolicy,
 				(int)item.idAlert,
 				item.Email ? 1 : 0,
 				item.EventLog ? 1 : 0,
-				item.Value == null ? null : item.Value.Replace("'", "''"));
+				item.Value == null ? "NULL" : "'" + item.Value.Replace("'", "''") + "'");
 		}
 		#endregion
 	}
