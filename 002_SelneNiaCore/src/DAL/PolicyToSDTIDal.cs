@@ -263,7 +263,7 @@ namespace SelneNiaCore.DAL
                 cmd.Parameters.Add("@RuleIndex", SqlDbType.Int).Value = item.RuleIndex;
                 cmd.ExecuteNonQuery();
             }
-            return false;
+            return true;
         }
         #endregion
 
@@ -303,7 +303,7 @@ namespace SelneNiaCore.DAL
                 cmd.Parameters.Add("@IsFinal", SqlDbType.TinyInt).Value = item.IsFinal ? 1 : 0;
                 cmd.ExecuteNonQuery();
             }
-            return false;
+            return true;
         }
 		#endregion
 	}
