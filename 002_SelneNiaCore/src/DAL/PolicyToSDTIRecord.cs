@@ -62,6 +62,10 @@ namespace SelneNiaCore.DAL
             {
                 return false;
             }
+            if (rule1.IsExcluded != rule2.IsExcluded)
+            {
+                return false;
+            }
             return true;
         }
 
