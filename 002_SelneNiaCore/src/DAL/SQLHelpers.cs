@@ -417,6 +417,10 @@ namespace SelneNiaCore.DAL
 		}
 		public static string CreateSafeDateTimeString(DateTime timestamp, bool includeQuotes)
 		{
+			if(!includeQuotes)
+			{
+				return SQLHelpers.CreateDateTimeForStoredProc(timestamp).Trim('\'');
+			}
 			return SQLHelpers.CreateSafeDateTime(timestamp);
 		}
 
