@@ -47,7 +47,8 @@ namespace SelneNiaCore.DAL
 				}
 				else
 				{
-					batches.Add(strBuilder.ToString());
+					if (strBuilder.Length > 0)
+						batches.Add(strBuilder.ToString());
 					strBuilder.Remove(0, strBuilder.Length);
 					strBuilder.AppendFormat("{0};", stmt);
 				}
