@@ -86,8 +86,8 @@ namespace SelneNiaCore.Email
                 return;
 
             using (MailMessage mail = email.CreateMessage())
+            using (SmtpClient client = new SmtpClient())
             {
-                SmtpClient client = new SmtpClient();
                 client.Host = SMTPConfig.Server;
                 if (SMTPConfig.Port > 0)
                 {
