@@ -77,7 +77,8 @@ namespace SelneNiaCore
                 {
                     message.From = new MailAddress(SMTPConfig.SenderEmail, SMTPConfig.SenderName);
 
-                    SmtpClient client = new SmtpClient();
+                    using (SmtpClient client = new SmtpClient())
+                    {
                     client.Host = SMTPConfig.Server;
                     // A port of zero or less leaves the SmtpClient default port in place.
                     if (SMTPConfig.Port > 0)
@@ -130,8 +131,10 @@ namespace SelneNiaCore
                                 // the exception message.
                                 statusBuilder.Append(" (Failed): \n");
                                 statusBuilder.Append(ex.Message);
+                                message.To.Clear();
                             }
                         }
+                    }
                     }
                 }
             }
@@ -242,7 +245,7 @@ namespace SelneNiaCore
         {
             try
             {
-                List<string> addressList = GetEmailAddressList(connection);
+                List<string> addressList = GetEmailAddressList(connection, true);
                 StringBuilder insertBuilder = new StringBuilder(1024);
                 List<string> newAddresses = new List<string>();
 
@@ -297,6 +300,11 @@ namespace SelneNiaCore
         /// </summary>
         public static List<string> GetEmailAddressList(SqlConnection connection)
         {
+            return GetEmailAddressList(connection, false);
+        }
+
+        private static List<string> GetEmailAddressList(SqlConnection connection, bool throwOnError)
+        {
             List<string> addressList = new List<string>();
             try
             {
@@ -316,6 +324,10 @@ namespace SelneNiaCore
             catch (Exception ex)
             {
                 logX.Error("GetEmailAddressList Exception ", ex);
+                if (throwOnError)
+                {
+                    throw;
+                }
             }
             return addressList;
         }
