@@ -115,16 +115,16 @@ namespace SelneNiaCore
 			get {return eventLog.Source;}
 			set 
 			{
-				// A non-empty name that is already registered has its registration deleted before
+				// A non-empty name that is not yet registered is registered before
 				// it is assigned. Errors there, such as missing rights, are ignored. A null or
 				// empty value is assigned without this step.
 				if (value != null && value.Length > 0)
 				{
 					try
 					{
-						if (EventLog.SourceExists(value))
+						if (!EventLog.SourceExists(value))
 						{
-							EventLog.DeleteEventSource(value);
+							EventLog.CreateEventSource(value, eventLog.Log);
 						}
 					}
 					catch {}
