@@ -493,13 +493,16 @@ namespace SelneNiaCore
                 // Wake up the job manager. It may be waiting for the last job to finish.
                 _managerSignal.Set();
 
-                if (job.ActionType == ActionType.AnalyzeFast || job.ActionType == ActionType.AnalyzeThorough || job.ActionType == ActionType.AnalyzeThoroughSampled)
+                lock (_stateLock)
                 {
-                    this.AnalyzeCount -= 1;
-                }
-                else
-                {
-                    this.DefragCount -= 1;
+                    if (job.ActionType == ActionType.AnalyzeFast || job.ActionType == ActionType.AnalyzeThorough || job.ActionType == ActionType.AnalyzeThoroughSampled)
+                    {
+                        this.AnalyzeCount -= 1;
+                    }
+                    else
+                    {
+                        this.DefragCount -= 1;
+                    }
                 }
                 RaiseJobCompleted(new JobCompletedEventArgs(job, job.Results));
             }
@@ -541,13 +544,16 @@ namespace SelneNiaCore
                 job = (BatchJob)jobObject;
                 RaiseJobStarted(new JobStartedEventArgs(job));
 
-                if (job.ActionType == ActionType.AnalyzeFast || job.ActionType == ActionType.AnalyzeThorough || job.ActionType == ActionType.AnalyzeThoroughSampled)
+                lock (_stateLock)
                 {
-                    this.AnalyzeCount += 1;
-                }
-                else
-                {
-                    this.DefragCount += 1;
+                    if (job.ActionType == ActionType.AnalyzeFast || job.ActionType == ActionType.AnalyzeThorough || job.ActionType == ActionType.AnalyzeThoroughSampled)
+                    {
+                        this.AnalyzeCount += 1;
+                    }
+                    else
+                    {
+                        this.DefragCount += 1;
+                    }
                 }
                 try
                 {
