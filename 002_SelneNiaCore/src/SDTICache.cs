@@ -106,6 +106,7 @@ namespace SelneNiaCore
                 catch( Exception e )
                 {
                     logX.Error("Error loading SDTI cache.", e);
+                    Flush();
                     throw;
                 }
 
@@ -201,14 +202,17 @@ namespace SelneNiaCore
 
         public static void UpdatePartitionsForIndex(Index i)
         {
-            RemovePartitionsForIndex(i);
-            _indexIdToPartitions.Add(i.IndexId, new List<Partition>());
-
-            // now load all of the partitions for this index
-            List<Partition> parts = CentralDal.GetPartitions(i.IndexId, CoreGlobals.RepositoryConnectionString);
-            foreach( Partition p in parts )
+            lock( _cacheLock )
             {
-                AddPartition(p);
+                RemovePartitionsForIndex(i);
+                _indexIdToPartitions.Add(i.IndexId, new List<Partition>());
+
+                // now load all of the partitions for this index
+                List<Partition> parts = CentralDal.GetPartitions(i.IndexId, CoreGlobals.RepositoryConnectionString);
+                foreach( Partition p in parts )
+                {
+                    AddPartition(p);
+                }
             }
         }
 
@@ -332,7 +336,10 @@ namespace SelneNiaCore
 
             VerifyCacheLoaded();
             List<LinkedSDTIRecord> retVal = new List<LinkedSDTIRecord>();
-            retVal.AddRange(_idLookup.Values);
+            lock( _cacheLock )
+            {
+                retVal.AddRange(_idLookup.Values);
+            }
 
             return retVal;
         }
@@ -758,7 +765,18 @@ namespace SelneNiaCore
         {
             if( !_cacheEnabled )
             {
-                return CentralDal.GetIndexCount(CoreGlobals.RepositoryConnectionString);
+                int count = 0;
+                foreach( Server s in CentralDal.GetServers(CoreGlobals.RepositoryConnectionString) )
+                {
+                    foreach( Index i in CentralDal.GetServerIndexes(s.Id, CoreGlobals.RepositoryConnectionString) )
+                    {
+                        if( i.IsClustered == isClustered )
+                        {
+                            count++;
+                        }
+                    }
+                }
+                return count;
             }
 
             VerifyCacheLoaded();
@@ -985,9 +1003,9 @@ namespace SelneNiaCore
         public static List<Index> GetAllIndexes()
         {
             List<Index> idxAll = new List<Index>();
-            foreach( int serverId in _servers.Keys )
+            foreach( Server s in GetServers() )
             {
-                List<Database> dbsAll = GetDatabases(serverId);
+                List<Database> dbsAll = GetDatabases(s.Id);
                 foreach( Database d in dbsAll )
                 {
                     List<Index> idx = GetDatabaseIndexes(d.Id);
