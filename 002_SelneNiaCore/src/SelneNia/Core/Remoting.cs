@@ -41,8 +41,9 @@ namespace SelneNia.Core
                         logX.Verbose(retVal);
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    logX.Error("Unable to read the configuration for the service Uri.", e);
                     logX.Info("Returning null.");
                     retVal = null;
                 }
@@ -80,8 +81,10 @@ namespace SelneNia.Core
         public static System.ServiceProcess.ServiceControllerStatus Status()
         {
             CoreGlobals.Configuration = GeneralDal.SelectConfiguration(CoreGlobals.RepositoryConnectionString);
-            System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController(DEFRAG_MANAGEMENT_SERVICE, CoreGlobals.Configuration.Server);
-            return sc.Status;
+            using (System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController(DEFRAG_MANAGEMENT_SERVICE, CoreGlobals.Configuration.Server))
+            {
+                return sc.Status;
+            }
         }
 
         /// <summary>
@@ -90,8 +93,10 @@ namespace SelneNia.Core
         public static void Start()
         {
             CoreGlobals.Configuration = GeneralDal.SelectConfiguration(CoreGlobals.RepositoryConnectionString);
-            System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController(DEFRAG_MANAGEMENT_SERVICE, CoreGlobals.Configuration.Server);
-            sc.Start();
+            using (System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController(DEFRAG_MANAGEMENT_SERVICE, CoreGlobals.Configuration.Server))
+            {
+                sc.Start();
+            }
         }
 
         /// <summary>
@@ -100,8 +105,10 @@ namespace SelneNia.Core
         public static void Stop()
         {
             CoreGlobals.Configuration = GeneralDal.SelectConfiguration(CoreGlobals.RepositoryConnectionString);
-            System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController(DEFRAG_MANAGEMENT_SERVICE, CoreGlobals.Configuration.Server);
-            sc.Stop();
+            using (System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController(DEFRAG_MANAGEMENT_SERVICE, CoreGlobals.Configuration.Server))
+            {
+                sc.Stop();
+            }
         }
 
         /// <summary>
