@@ -188,6 +188,7 @@ namespace SelneNiaCore
                     string msg = ex.Message;
                     if (ex.InnerException != null) msg += ex.InnerException.Message;
                     logX.Debug("Failed openingConnection: " + msg);
+                    LastError = msg;
                     return false;
                 }
             }
@@ -244,7 +245,7 @@ namespace SelneNiaCore
                 string[] items = Source.Split(splitter);
                 foreach (string item in items)
                 {
-                    if (item.StartsWith("Data Source") || item.StartsWith("server"))
+                    if (item.StartsWith("Data Source", StringComparison.OrdinalIgnoreCase) || item.StartsWith("server", StringComparison.OrdinalIgnoreCase))
                     {
                         string[] serverParts = item.Split('=');
                         string serverName = serverParts[1];
