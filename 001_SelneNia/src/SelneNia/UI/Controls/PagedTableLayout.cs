@@ -691,6 +691,7 @@ namespace SelneNia.UI.Controls
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            Evt.OptionStateChange_Broadcast -= OptionStateChange_Received;
             if (disposing && (components != null))
             {
                 components.Dispose();

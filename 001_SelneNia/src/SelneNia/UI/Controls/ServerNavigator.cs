@@ -2191,6 +2191,7 @@ namespace SelneNia.UI.Controls
 	    {
 	        CoreGlobals.CentralJobManager.JobCompleted -= CentralJobManager_JobCompleted;
 	        Core.Evt.ReloadTree -= Evt_ReloadTree;
+	        Core.Evt.OptionStateChange_Broadcast -= Evt_OptionsChanged_Received;
 	        if (disposing && (components != null))
 	        {
 	            components.Dispose();
