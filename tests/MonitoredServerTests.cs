@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SelneNia.Tests
 {
-    /// <summary>Discovery, analysis and defragmentation on the monitored server the stand-in plays (issue 5).</summary>
+    /// <summary>Discovery, analysis and defragmentation on the monitored server the stand-in plays.</summary>
     public class MonitoredServerTests
     {
         private static readonly string Db = Repo.Unique("frag");

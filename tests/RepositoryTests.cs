@@ -9,7 +9,7 @@ using Xunit;
 
 namespace SelneNia.Tests
 {
-    /// <summary>The repository jobs of the core against the schema the test command installs (issue 4).</summary>
+    /// <summary>The repository jobs of the core against the schema the test command installs.</summary>
     public class RepositoryTests
     {
         /// <summary>

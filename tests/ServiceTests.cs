@@ -16,7 +16,7 @@ using Xunit;
 
 namespace SelneNia.Tests
 {
-    /// <summary>The management service and a scheduled policy run (issue 6).</summary>
+    /// <summary>The management service and a scheduled policy run.</summary>
     public class ServiceTests
     {
         private static readonly string Bin = Path.GetDirectoryName(typeof(ServiceTests).Assembly.Location);
