@@ -2181,10 +2181,10 @@ namespace SelneNia.UI.Controls
 		private void AdjustFillFactor_Click(object sender, EventArgs e)
 		{
 			LinkedSDTIRecord selectedNodeRecord = sdtiTreeListNew.FocusedSdtiNode.SDTIObject;
-			var ERASG = new AdjustFillFactor(selectedNodeRecord);
-			if (!(ERASG.HasErrors))
-				ERASG.ShowDialog();
-			ERASG.Dispose();
+			var adjustFillFactorDialog = new AdjustFillFactor(selectedNodeRecord);
+			if (!(adjustFillFactorDialog.HasErrors))
+				adjustFillFactorDialog.ShowDialog();
+			adjustFillFactorDialog.Dispose();
 		}
 
 	    protected override void Dispose(bool disposing)
