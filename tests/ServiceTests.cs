@@ -44,7 +44,7 @@ namespace SelneNia.Tests
         [Fact]
         public void ServiceStartsAgainstTheRepositoryClaimsTheHostAndAnswersPing()
         {
-            string serviceDir = Path.GetFullPath(Path.Combine(Bin, "../../../../002_SelneNiaCore/service/bin/Debug/net48"));
+            string serviceDir = Path.GetFullPath(Path.Combine(Bin, "../../../../SelneNiaCore/service/bin/Debug/net48"));
             string lockFile = Path.Combine(Path.GetTempPath(), Repo.Unique("svc") + ".lock");
             Process service = Start("mono-service", "--debug -d:" + serviceDir + " -l:" + lockFile + " SelneNiaService.exe");
             try
