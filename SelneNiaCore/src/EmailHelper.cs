@@ -79,62 +79,62 @@ namespace SelneNiaCore
 
                     using (SmtpClient client = new SmtpClient())
                     {
-                    client.Host = SMTPConfig.Server;
-                    // A port of zero or less leaves the SmtpClient default port in place.
-                    if (SMTPConfig.Port > 0)
-                    {
-                        client.Port = SMTPConfig.Port;
-                    }
-                    // The 30-second timeout and the credentials are set only when authentication
-                    // is required; otherwise the client keeps its default timeout.
-                    if (SMTPConfig.RequiresAuthentication == true)
-                    {
-                        client.Timeout = 30000;
-                        client.Credentials = new NetworkCredential(SMTPConfig.UserName, SMTPConfig.Password);
-                    }
+                        client.Host = SMTPConfig.Server;
+                        // A port of zero or less leaves the SmtpClient default port in place.
+                        if (SMTPConfig.Port > 0)
+                        {
+                            client.Port = SMTPConfig.Port;
+                        }
+                        // The 30-second timeout and the credentials are set only when authentication
+                        // is required; otherwise the client keeps its default timeout.
+                        if (SMTPConfig.RequiresAuthentication == true)
+                        {
+                            client.Timeout = 30000;
+                            client.Credentials = new NetworkCredential(SMTPConfig.UserName, SMTPConfig.Password);
+                        }
 
-                    message.Subject = subject;
-                    // The body is converted once before the loop, so every recipient receives the
-                    // same text.
-                    if (SMTPConfig.HTMLFormat)
-                    {
-                        message.Body = ConvertBodyToHTML(body);
-                        message.IsBodyHtml = true;
-                    }
-                    else
-                    {
-                        message.Body = body;
-                    }
+                        message.Subject = subject;
+                        // The body is converted once before the loop, so every recipient receives the
+                        // same text.
+                        if (SMTPConfig.HTMLFormat)
+                        {
+                            message.Body = ConvertBodyToHTML(body);
+                            message.IsBodyHtml = true;
+                        }
+                        else
+                        {
+                            message.Body = body;
+                        }
 
-                    foreach (string to in recipients)
-                    {
-                        if( ! string.IsNullOrEmpty(to.Trim()) )
-                        { 
-                            try
-                            {                            
-                                // Exceptions from here down land in the catch below, including
-                                // those rethrown by the inner SendEmail when throwException is
-                                // set. Such errors are therefore logged and written into the
-                                // status text rather than leaving this method.
-                                message.To.Add(new MailAddress(to));
-                                statusBuilder.Append(to);
-                                statusBuilder.Append(SendEmail(client, message, throwException) ? " (Success) " : " (Failed) ");
-                                statusBuilder.Append("\n");
-                                // Clearing To leaves exactly one address per send; QueuedEmail
-                                // relies on this because it keeps only To[0] as the recipient.
-                                message.To.Clear();
-                            }
-                            catch (Exception ex)
-                            {
-                                logX.Error(string.Format("Send Email Exception {0} ", to), ex);
-                                // In this path the status text gets " (Failed): ", a newline and
-                                // the exception message.
-                                statusBuilder.Append(" (Failed): \n");
-                                statusBuilder.Append(ex.Message);
-                                message.To.Clear();
+                        foreach (string to in recipients)
+                        {
+                            if( ! string.IsNullOrEmpty(to.Trim()) )
+                            { 
+                                try
+                                {                            
+                                    // Exceptions from here down land in the catch below, including
+                                    // those rethrown by the inner SendEmail when throwException is
+                                    // set. Such errors are therefore logged and written into the
+                                    // status text rather than leaving this method.
+                                    message.To.Add(new MailAddress(to));
+                                    statusBuilder.Append(to);
+                                    statusBuilder.Append(SendEmail(client, message, throwException) ? " (Success) " : " (Failed) ");
+                                    statusBuilder.Append("\n");
+                                    // Clearing To leaves exactly one address per send; QueuedEmail
+                                    // relies on this because it keeps only To[0] as the recipient.
+                                    message.To.Clear();
+                                }
+                                catch (Exception ex)
+                                {
+                                    logX.Error(string.Format("Send Email Exception {0} ", to), ex);
+                                    // In this path the status text gets " (Failed): ", a newline and
+                                    // the exception message.
+                                    statusBuilder.Append(" (Failed): \n");
+                                    statusBuilder.Append(ex.Message);
+                                    message.To.Clear();
+                                }
                             }
                         }
-                    }
                     }
                 }
             }

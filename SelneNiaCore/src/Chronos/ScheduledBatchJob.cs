@@ -315,85 +315,85 @@ namespace SelneNiaCore.Chronos
             // Run each job
             try
             {
-            foreach (Action i in _actions)
-            {
-                if (_cancelBatch != CancelBatch.No && break1)
-                    break;
-
-                if (_timeExpired)
+                foreach (Action i in _actions)
                 {
-                    _success = false;
-                    break;
-                }
+                    if (_cancelBatch != CancelBatch.No && break1)
+                        break;
 
-                RaiseActionStarted(new ActionStartedEventArgs(i));
-
-                if (_cancelBatch != CancelBatch.No)
-                {
-                    _success = false;
-                    break1 = true;
-                    switch (_cancelBatch)
-                    {
-                        case CancelBatch.UserCancelled:
-                            i.LogResult.Details = "This action was cancelled by the user.";
-                            _details = "This job was cancelled by the user.";
-                            continue;
-                        case CancelBatch.ServerFailure:
-                            i.LogResult.Details = "This was cancelled due to a server failure.";
-                            _details = "This was cancelled due to a server failure.";
-                            continue;
-                        default:
-                            i.LogResult.Details = "Batch cancelled due to unknown reason.";
-                            _details = "This job was cancelled due to an unknown reason.";
-                            continue;
-                    }
-                }
-
-                try
-                {
-                    _command = new SqlCommand();
-                    if (false == i.Run(ref _command))
+                    if (_timeExpired)
                     {
                         _success = false;
-                        if (!String.IsNullOrEmpty(i.LogResult.Details))
-                            _details += String.Format("{0}\n", i.LogResult.Details);
-
-                        // Don't break now, execute the remainder, some policies
-                        //  may want to execute events even if the action aborted or failed.
+                        break;
                     }
-                    //
-                    // Advise JobManager that the job has finished.
-                    //
-                    if (CoreGlobals.CentralJobManager.JobStateUpdatesEnabled)
-                        _jobState.MarkActionComplete(i.TargetIndex);
 
-                    RaiseActionCompleted(new ActionCompletedEventArgs(i, i.LogResult));
+                    RaiseActionStarted(new ActionStartedEventArgs(i));
 
-                    if (i.StateResult != null)
-                        _actionResults.AddRange(i.StateResult);
-
-                    _activityLogResults.Add(i.LogResult);
-
-                    FlushResultsCache(false, ref _success, ref _details);
-                }
-                finally
-                {
-                    if (_command != null)
+                    if (_cancelBatch != CancelBatch.No)
                     {
-                        _command.Dispose();
-                        _command = null;
+                        _success = false;
+                        break1 = true;
+                        switch (_cancelBatch)
+                        {
+                            case CancelBatch.UserCancelled:
+                                i.LogResult.Details = "This action was cancelled by the user.";
+                                _details = "This job was cancelled by the user.";
+                                continue;
+                            case CancelBatch.ServerFailure:
+                                i.LogResult.Details = "This was cancelled due to a server failure.";
+                                _details = "This was cancelled due to a server failure.";
+                                continue;
+                            default:
+                                i.LogResult.Details = "Batch cancelled due to unknown reason.";
+                                _details = "This job was cancelled due to an unknown reason.";
+                                continue;
+                        }
                     }
-                }
-            } // foreach action
+
+                    try
+                    {
+                        _command = new SqlCommand();
+                        if (false == i.Run(ref _command))
+                        {
+                            _success = false;
+                            if (!String.IsNullOrEmpty(i.LogResult.Details))
+                                _details += String.Format("{0}\n", i.LogResult.Details);
+
+                            // Don't break now, execute the remainder, some policies
+                            //  may want to execute events even if the action aborted or failed.
+                        }
+                        //
+                        // Advise JobManager that the job has finished.
+                        //
+                        if (CoreGlobals.CentralJobManager.JobStateUpdatesEnabled)
+                            _jobState.MarkActionComplete(i.TargetIndex);
+
+                        RaiseActionCompleted(new ActionCompletedEventArgs(i, i.LogResult));
+
+                        if (i.StateResult != null)
+                            _actionResults.AddRange(i.StateResult);
+
+                        _activityLogResults.Add(i.LogResult);
+
+                        FlushResultsCache(false, ref _success, ref _details);
+                    }
+                    finally
+                    {
+                        if (_command != null)
+                        {
+                            _command.Dispose();
+                            _command = null;
+                        }
+                    }
+                } // foreach action
             }
             finally
             {
-            if (_policyOwner.IsForceStop && _forceStopTimer != null)
-            {
-                _forceStopTimer.Change(-1, -1);			// cancel timer            
-                _forceStopTimer.Dispose();
-                _forceStopTimer = null;
-            }
+                if (_policyOwner.IsForceStop && _forceStopTimer != null)
+                {
+                    _forceStopTimer.Change(-1, -1);			// cancel timer            
+                    _forceStopTimer.Dispose();
+                    _forceStopTimer = null;
+                }
             }
 
             // Write out the remaining result sets and reset the caches.

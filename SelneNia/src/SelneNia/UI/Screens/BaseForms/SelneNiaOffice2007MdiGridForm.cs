@@ -130,22 +130,22 @@ namespace SelneNia.UI.Screens.BaseForms
             // export is then skipped without a message, but the provider is still disposed below.
             try
             {
-            GridViewExportLink link = grid.CreateExportLink(provider) as GridViewExportLink;
-            if (link != null)
-            {
-                link.ExpandAll = false;
-                // ExportAll and ExportDetails include all rows and their detail data, and cells
-                // are written as their display text rather than their raw values.
-                link.ExportAll = true;
-                link.ExportDetails = true;
-                link.ExportCellsAsDisplayText = true;
-                // The handler is attached only for this one export and removed afterwards.
-                // Removing it with a new delegate works because delegates to the same method on
-                // the same instance compare equal.
-                link.Progress += new ProgressEventHandler(Export_Progress);
-                link.ExportTo(true);
-                link.Progress -= new ProgressEventHandler(Export_Progress);
-            }
+                GridViewExportLink link = grid.CreateExportLink(provider) as GridViewExportLink;
+                if (link != null)
+                {
+                    link.ExpandAll = false;
+                    // ExportAll and ExportDetails include all rows and their detail data, and cells
+                    // are written as their display text rather than their raw values.
+                    link.ExportAll = true;
+                    link.ExportDetails = true;
+                    link.ExportCellsAsDisplayText = true;
+                    // The handler is attached only for this one export and removed afterwards.
+                    // Removing it with a new delegate works because delegates to the same method on
+                    // the same instance compare equal.
+                    link.Progress += new ProgressEventHandler(Export_Progress);
+                    link.ExportTo(true);
+                    link.Progress -= new ProgressEventHandler(Export_Progress);
+                }
             }
             finally
             {
