@@ -133,6 +133,22 @@ namespace SelneNia.Tests
             Assert.Equal(SDTICache.GetDatabases(repo.Server.Id).Sum(d => RollupManager.Instance.GetRollupData(d.Id).CountTotal), server.CountTotal);
             Assert.Equal(FragLevel.Critical, RollupManager.Instance.GetRollupData(analyzed.DatabaseId).FragLevel);
 
+            // Below the minimum page count the (unpartitioned) index counts as filtered, and only as filtered.
+            RollupManager.Instance.FilterByPageCount = true;
+            RollupManager.Instance.MinPageCount = int.MaxValue;
+            try
+            {
+                RollupManager.Instance.RequestRollup();
+                RollupData small = RollupManager.Instance.GetRollupData(analyzed.Id);
+                Assert.Equal(FragLevel.Excluded, small.FragLevel);
+                Assert.Equal(1, small.CountTotal);
+            }
+            finally
+            {
+                RollupManager.Instance.FilterByPageCount = false;
+                RollupManager.Instance.RequestRollup();
+            }
+
             Command(repo.Clustered, "Defragment", "Rebuild");
             var rebuilt = (Index)SDTICache.GetSDTIRecord(repo.Clustered.Id);
             Assert.True(rebuilt.AvgFragPercent < 5, "fragmentation after rebuild " + rebuilt.AvgFragPercent);

@@ -210,9 +210,6 @@ namespace SelneNia.Core
                 {
                   RollupData partitionRD = new RollupData(p);
 
-                  // Index pages include every partition, even those filtered out below.
-                  indexRD.CountPages += p.CountPages;
-
                   // Only partitions that have fragmentation data (not -1) can be filtered by size;
                   // with the filter on and a minimum of 100, a 10-page partition becomes
                   // IgnoreTests and counts as filtered instead of being rated.
@@ -249,6 +246,10 @@ namespace SelneNia.Core
                       break;
                   }
 
+                  // Index pages leave out filtered partitions, as the weights below leave them out.
+                  if (!IsFiltered(partitionRD))
+                    indexRD.CountPages += p.CountPages;
+
                   if (_rollupInfo.ContainsKey(partitionRD.TargetItemId))
                     _rollupInfo[partitionRD.TargetItemId].Copy(partitionRD);
                   else
@@ -263,16 +264,15 @@ namespace SelneNia.Core
               }
               else     // If this index state object has no partitions, assume leaf node.
               {
-                // Without partitions the index itself is the leaf and is rated from its own data.
-                partState = CalculateState(indexRD, i);
-
-                // Here the level count set by CalculateState stays in place and CountFiltered is
-                // added alongside it.
+                // Without partitions the index itself is the leaf and is rated from its own data,
+                // unless the page-count filter counts it as filtered instead, as for a partition.
                 if (i.AvgFragPercent != -1 && _filterByPageCount && i.CountPages < _filterMinPageCount)
                 {
                   partState = FragLevel.Excluded;
                   indexRD.CountFiltered += 1;
                 }
+                else
+                  partState = CalculateState(indexRD, i);
               }
 
               // Index counts go straight into table, database and server, so each level's counts
@@ -462,8 +462,7 @@ namespace SelneNia.Core
 
         foreach (RollupData d in children)
         {
-          // Filtered children add no weight; their pages were also kept out of the parent total,
-          // except partitions, whose pages always count toward the index.
+          // Filtered children add no weight; their pages were also kept out of the parent total.
           if (!IsFiltered(d))
           {
             // Weight is the child's share of the parent's pages, for example 250 of 1000 pages
