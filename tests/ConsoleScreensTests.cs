@@ -89,7 +89,8 @@ namespace SelneNia.Tests
             using (var c = new SqlConnection(CoreGlobals.RepositoryConnectionString))
             {
                 c.Open();
-                foreach (var alert in new[] { Tuple.Create(0, DateTime.UtcNow.AddDays(-10)), Tuple.Create(2, DateTime.UtcNow) })
+                foreach (var alert in new[] { Tuple.Create(0, DateTime.UtcNow.AddDays(-10)), Tuple.Create(2, DateTime.UtcNow),
+                                              Tuple.Create(0, new DateTime(2025, 1, 15, 3, 0, 0)), Tuple.Create(0, new DateTime(2025, 1, 16, 2, 0, 0)) })
                     using (var k = new SqlCommand("p_InsertAlertHistory", c) { CommandType = CommandType.StoredProcedure })
                     {
                         k.Parameters.AddWithValue("@AlertID", 1); k.Parameters.AddWithValue("@AlertType", alert.Item1);
@@ -97,6 +98,31 @@ namespace SelneNia.Tests
                         k.Parameters.AddWithValue("@ActionType", (int)ActionType.Rebuild); k.Parameters.AddWithValue("@AlertDateTime", alert.Item2);
                         k.ExecuteNonQuery();
                     }
+            }
+            // The Shell's From and To boxes take whole local days: in New York (UTC-5) Jan 15 holds the alert at
+            // 02:00 UTC on Jan 16 (21:00 local) and not the one at 03:00 UTC on Jan 15 (22:00 local on Jan 14).
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                using (Shell shell = new Shell())
+                {
+                    Ui.Answering(System.Windows.Forms.DialogResult.OK, delegate { shell.Show(); System.Windows.Forms.Application.DoEvents(); });
+                    var screen = new MDIAlertHistory { MdiParent = shell };
+                    screen.Show();
+                    screen.InitializeForRepository();
+                    Ui.Field<DevExpress.XtraEditors.DateEdit>(shell, "dateAlertHistoryFrom").DateTime = new DateTime(2025, 1, 15);
+                    Ui.Field<DevExpress.XtraEditors.DateEdit>(shell, "dateAlertHistoryTo").DateTime = new DateTime(2025, 1, 15);
+                    var view = (DevExpress.XtraGrid.Views.Grid.GridView)ConsoleRepository.Field(screen, "alertHistoryView");
+                    Assert.Equal(new[] { new DateTime(2025, 1, 16, 2, 0, 0) }, Enumerable.Range(0, view.RowCount).Select(r => ((SelneNiaCore.Alerting.AlertHistoryRecord)view.GetRow(r)).DateTimeUtc));
+                    shell.Close();
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
             }
             using (var screen = new MDIAlertHistory())
             {

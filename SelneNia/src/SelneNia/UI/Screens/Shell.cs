@@ -657,10 +657,10 @@ namespace SelneNia.UI.Screens
 				}
 				else
 				{
-					DateTime start_filter = dateAlertHistoryFrom.DateTime.ToUniversalTime();
-					// Cuts the UTC value back to midnight of its day; for example, 14:30 UTC
-					// becomes 00:00 UTC of the same day.
-					start_filter = start_filter.Subtract(start_filter.TimeOfDay);
+					DateTime start_filter = dateAlertHistoryFrom.DateTime;
+					// Cuts the value back to local midnight of its day, then converts to UTC; for
+					// example, 14:30 local becomes 00:00 local of the same day.
+					start_filter = start_filter.Subtract(start_filter.TimeOfDay).ToUniversalTime();
 
 					((MDIAlertHistory)this.ActiveMdiChild).FilterDateFromChanged(start_filter);
 				}
@@ -678,10 +678,11 @@ namespace SelneNia.UI.Screens
 				}
 				else
 				{
-					DateTime end_filter = dateAlertHistoryTo.DateTime.ToUniversalTime();
-					// Adds the time remaining until the day's last tick; for example, 14:30 UTC
-					// becomes 23:59:59.9999999 UTC of the same day, so the whole day is included.
-					end_filter = end_filter.Add(DateTime.MaxValue.TimeOfDay - end_filter.TimeOfDay);
+					DateTime end_filter = dateAlertHistoryTo.DateTime;
+					// Adds the time remaining until the day's last tick, then converts to UTC; for
+					// example, 14:30 local becomes 23:59:59.9999999 local of the same day, so the
+					// whole local day is included.
+					end_filter = end_filter.Add(DateTime.MaxValue.TimeOfDay - end_filter.TimeOfDay).ToUniversalTime();
 
 					((MDIAlertHistory)this.ActiveMdiChild).FilterDateToChanged(end_filter);
 				}
