@@ -292,6 +292,8 @@ namespace SelneNia.UI.Controls
 
         protected override void OnResize(EventArgs e)
         {
+            base.OnResize(e);
+
             if (!_initialized || _data == null)
                 return;
 
@@ -692,6 +694,9 @@ namespace SelneNia.UI.Controls
         protected override void Dispose(bool disposing)
         {
             Evt.OptionStateChange_Broadcast -= OptionStateChange_Received;
+            Evt.BackThreadQuit_Broadcast -= Evt_BackThreadQuit_Received;
+            CoreGlobals.CentralJobManager.EngineStateChanged -= CentralJobManager_EngineStateChanged;
+            _timerSpinner.Dispose();
             if (disposing && (components != null))
             {
                 components.Dispose();
