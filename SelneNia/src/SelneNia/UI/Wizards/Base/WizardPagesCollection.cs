@@ -24,7 +24,7 @@ namespace SelneNia.UI.Wizards.Base
         public WizardPage this[int index]
         {
             get { return (WizardPage) List[index]; }
-            set { List[index] = value; }
+            set { List[index] = value; value.Parent = owner; }
         }
 
         public int Add(WizardPage value)

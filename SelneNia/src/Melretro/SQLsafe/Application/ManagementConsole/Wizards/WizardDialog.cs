@@ -1027,14 +1027,14 @@ internal class WizardDialog : BaseForm, IDispatchCommandTarget<string>
                 return true;
             case Dispid_Finish:
                 // Validates with messages shown and with failing pages selected. DialogResult
-                // becomes OK only when every active page passes.
+                // becomes OK, and a modeless form closes, only when every active page passes.
                 if( CanFinish( true, true ) )
                 {
                     DialogResult = DialogResult.OK;
-                }
 
-                if( !Modal )
-                    Close();
+                    if( !Modal )
+                        Close();
+                }
                 return true;
             case Dispid_Help:
                 InvokePageHelp();
